@@ -5,6 +5,7 @@ using System.Text;
 using FennoMex.Common;
 using FennoMex.ServiceModel.Model;
 using FennoMex.ServiceModel.Model.Base;
+using Result = FennoMex.ServiceModel.Model.Result;
 
 
 using Newtonsoft.Json;
