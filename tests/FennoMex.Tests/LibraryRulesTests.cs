@@ -124,10 +124,11 @@ namespace FennoMex.Tests
             var home = Environment.GetEnvironmentVariable("HOME");
             var temp = Directory.CreateTempSubdirectory().FullName;
             Environment.SetEnvironmentVariable("HOME", temp);
+            Directory.CreateDirectory(Path.Combine(temp, "Documents"));
             try
             {
                 var helper = new SQLiteHelper();
-                Assert.True(File.Exists(Path.Combine(temp, "FennoMex.db")));
+                Assert.True(File.Exists(Path.Combine(temp, "Documents", "FennoMex.db")));
                 helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "XA123", Value = "first" });
                 helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "XA123", Value = "second" });
                 helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "O'Neil", Value = "q" });
