@@ -71,12 +71,18 @@ namespace FennoMex.Common
 
         public static string AssemblyVersion = "2.0.4.2";
 
+        /// <summary>
+        /// Officer modes the home screen checks: EnrolmentOfficerMode Block and Normal.
+        /// </summary>
+        public const int OFFICERMODE_BLOCKED = 0;
+        public const int OFFICERMODE_ENROLMENT = 1;
+
      
     }
 
     /// <summary>
-    /// Fixed values with getters only, unlike the settable ones in AppConstants. ServiceURL is
-    /// BaseURL plus "api/", so a host change must be made in both.
+    /// Fixed values with getters only, except ServiceURL: it starts as BaseURL plus "api/" and can
+    /// be set to point the self-enrolment calls at another service; setting it leaves BaseURL as is.
     /// </summary>
     public static class AppConstantsSelfEnrol
     {
@@ -85,7 +91,7 @@ namespace FennoMex.Common
 
         public static string BaseURL { get { return "https://services.northgate-cert.example/EnrolmentAppService/"; } }
 
-        public static string ServiceURL { get { return "https://services.northgate-cert.example/EnrolmentAppService/api/"; } }
+        public static string ServiceURL { get; set; } = "https://services.northgate-cert.example/EnrolmentAppService/api/";
 
         public static string AssemblyName = "za.co.garvevio.selfenrolment";
 
