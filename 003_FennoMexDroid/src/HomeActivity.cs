@@ -81,7 +81,7 @@ namespace FennoMex.Droid
                 {
                     // Only the blocked mode is refused here; every other officer mode may start an
                     // enrolment.
-                    if (FennoMex.BusinessLogic.Shared.CurrentUser.Officer.Mode == FennoMex.Model.AppConstants.OFFICERMODE_BLOCKED)
+                    if (FennoMex.BusinessLogic.Shared.CurrentUser.Officer.Mode == FennoMex.Common.AppConstants.OFFICERMODE_BLOCKED)
                     {
                         Alerter.ShowDialog(this, "Info", "Your user is currently block. Please contact your administrator.");
                     }
@@ -97,7 +97,7 @@ namespace FennoMex.Droid
                     {
                         // Blocked and enrolment-only officers are refused; any other mode may view
                         // and add officers.
-                        if (FennoMex.BusinessLogic.Shared.CurrentUser.Officer.Mode == FennoMex.Model.AppConstants.OFFICERMODE_BLOCKED || FennoMex.BusinessLogic.Shared.CurrentUser.Officer.Mode == FennoMex.Model.AppConstants.OFFICERMODE_ENROLMENT)
+                        if (FennoMex.BusinessLogic.Shared.CurrentUser.Officer.Mode == FennoMex.Common.AppConstants.OFFICERMODE_BLOCKED || FennoMex.BusinessLogic.Shared.CurrentUser.Officer.Mode == FennoMex.Common.AppConstants.OFFICERMODE_ENROLMENT)
                         {
                             Alerter.ShowDialog(this, "Info", "Your user access level does not allow you to View/Add Users.");
                         }

@@ -4,12 +4,14 @@ using System.IO;
 using System.Threading.Tasks;
 
 using Android.App;
+using Result = Android.App.Result;
 using Android.Content;
 using Android.Content.PM;
 using Android.Database;
 using Android.Net;
 using Android.OS;
 using Android.Provider;
+using Android.Runtime;
 using Android.Support.V7.App;
 using Android.Util;
 using Android.Views;
@@ -20,6 +22,7 @@ using Java.IO;
 
 using FennoMex.BusinessLogic;
 using FennoMex.BusinessLogic.CognitiveServices;
+using FennoMex.BusinessLogic.CognitiveServices.Models;
 using FennoMex.Common;
 using FennoMex.Common.Validation;
 using FennoMex.Droid.Activities.UserAccount;
@@ -43,6 +46,7 @@ using ExifInterface = Android.Media.ExifInterface;
 using Orientation = Android.Content.Res.Orientation;
 using Permission = Plugin.Permissions.Abstractions.Permission;
 using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
+using Person = FennoMex.ServiceModel.Model.Person;
 using Rect = Android.Graphics.Rect;
 using Uri = Android.Net.Uri;
 
@@ -671,7 +675,7 @@ namespace FennoMex.Droid
                             DocumentRequest documentRequest = new DocumentRequest
                             {
                                 SessionId = Shared.CurrentUser.Officer.SessionId,
-                                DocumentType = DocumentTypes.OfficerImage,
+                                DocumentType = DocumentTypes.Officer,
                                 ImageData = MDPictureHelper.CompressToJPeg(newBitmap),
                                 IsLogin = true
                             };

@@ -5,7 +5,7 @@ using Android.Content;
 using Android.Support.V4.App;
 using Android.Support.V7.Widget;
 using Android.Widget;
-using FennoMex.BusinessLogic.Shared;
+using static FennoMex.BusinessLogic.Shared;
 using Android.Net;
 using Android.Graphics;
 using Android.Views;

@@ -20,8 +20,8 @@ namespace FennoMex.Droid.Utilities
         {
             // ImageScale is a percentage of the source size: with 50, a 4000x3000 bitmap becomes
             // 2000x1500. If either dimension comes out as 0, CreateScaledBitmap throws.
-            int b2 = (int)Math.Round(AppConstants.ApplicationSettings.ImageScale * b.Width / 100);
-            int h2 = (int)Math.Round(AppConstants.ApplicationSettings.ImageScale * b.Height / 100);
+            int b2 = (int)Math.Round(AppConstants.ApplicationSettings.ImageScale * b.Width / 100.0);
+            int h2 = (int)Math.Round(AppConstants.ApplicationSettings.ImageScale * b.Height / 100.0);
 
             Bitmap d = Bitmap.CreateScaledBitmap(b, b2, h2, filter);
 

@@ -3,7 +3,7 @@ using System;
 namespace FennoMex.ServiceModel.Model
 {
     /// <summary>
-    /// Byte-backed; values are not in declaration order, and 7 is unused.
+    /// Byte-backed; values are not in declaration order.
     /// </summary>
     public enum DocumentTypes : byte
     {
@@ -15,6 +15,7 @@ namespace FennoMex.ServiceModel.Model
         Passport = 4,
         Agreement = 5,
         Person = 6,
+        AccountOpening = 7,
         Other = 9
     };
 

@@ -1,4 +1,5 @@
 using Android.App;
+using Result = Android.App.Result;
 using Android.Content.PM;
 using Android.OS;
 using Android.Support.V7.App;

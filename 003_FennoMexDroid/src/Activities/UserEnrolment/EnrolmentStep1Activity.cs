@@ -25,7 +25,6 @@ using FennoMex.ServiceModel.Model;
 using FennoMex.ServiceModel.Model.Base;
 using FennoMex.BusinessLogic;
 using FennoMex.Common;
-using FennoMex.Common.Exceptions;
 using FennoMex.BusinessLogic.CognitiveServices.Models;
 using Java.IO;
 
@@ -347,7 +346,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 // DocumentType each choice sets.
                 if (e.Position == 1)
                 {
-                    Shared.UserEnrolRequest.PrimaryDocuments.DocumentType = DocumentTypes.IdBook;
+                    Shared.UserEnrolRequest.PrimaryDocuments.DocumentType = DocumentTypes.GreenIdBook;
                     // The Shared type flags are cleared only in OnCreate. Choosing several types
                     // one after another on this screen leaves more than one flag set.
                     Shared.IdBook = true;
@@ -355,7 +354,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 }
                 if (e.Position == 2)
                 {
-                    Shared.UserEnrolRequest.PrimaryDocuments.DocumentType = DocumentTypes.IdCard;
+                    Shared.UserEnrolRequest.PrimaryDocuments.DocumentType = DocumentTypes.SmartIdCard;
                     Shared.RsaIdCard = true;
                     txtScanResults.Text = "Identity Number: 000 000 000";
                 }

@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
+using Result = Android.App.Result;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
@@ -198,11 +199,11 @@ namespace FennoMex.Droid.Activities.UserEnrolment
 
                 // Only these three document types pre-fill the names. Any other type leaves both
                 // fields for the user to type.
-                if (Shared.UserEnrolRequest.PrimaryDocuments.DocumentType == DocumentTypes.IdCard)
+                if (Shared.UserEnrolRequest.PrimaryDocuments.DocumentType == DocumentTypes.SmartIdCard)
                     FennoMex.Utilities.OCRHelper.IdCardExtraction(txtFirstName, txtLastName, null);
-                else if (Shared.UserEnrolRequest.PrimaryDocuments.DocumentType == DocumentTypes.IdBook)
+                else if (Shared.UserEnrolRequest.PrimaryDocuments.DocumentType == DocumentTypes.GreenIdBook)
                     FennoMex.Utilities.OCRHelper.IdBookExtraction(txtFirstName, txtLastName, null);
-                else if (Shared.UserEnrolRequest.PrimaryDocuments.DocumentType == DocumentTypes.ZAFPassport)
+                else if (Shared.UserEnrolRequest.PrimaryDocuments.DocumentType == DocumentTypes.Passport)
                     FennoMex.Utilities.OCRHelper.ZAFPassportExtraction(txtFirstName, txtLastName, null);
 
                 btnShowSpinnerDialogClients.Click += BtnShowSpinnerDialogClients_Click;

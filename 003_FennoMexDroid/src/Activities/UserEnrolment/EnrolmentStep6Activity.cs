@@ -10,7 +10,6 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using FennoMex.BusinessLogic.Services;
 using static FennoMex.BusinessLogic.Shared;
 using FennoMex.Common;
 using FennoMex.Droid.Utilities;

@@ -1,5 +1,5 @@
 using Android.Widget;
-using FennoMex.BusinessLogic.Shared;
+using static FennoMex.BusinessLogic.Shared;
 using FennoMex.Common;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;

@@ -1,0 +1,69 @@
+// Stand-in for Android's Java.Lang (Object) and Android.Runtime (JavaList<T>, GeneratedEnumAttribute, ResourceIdManager)
+// namespaces: plain .NET objects, with the value conversions Xamarin offers between .NET values and Java objects.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Java.Lang
+{
+    /// <summary>Base of the Android objects. Wraps a plain .NET value when one is converted to it (tags, adapter items).</summary>
+    public class Object : IDisposable
+    {
+        internal object Value { get; }
+
+        public Object() { }
+        internal Object(object value) { Value = value; }
+
+        internal static Object Wrap(object value) => value == null ? null : value as Object ?? new Object(value);
+        internal static object Unwrap(Object o) => o == null ? null : o.Value ?? o;
+
+        public override string ToString() => Value != null ? Value.ToString() : base.ToString();
+        public override bool Equals(object obj) => Value != null && obj is Object o ? Equals(Value, o.Value) : base.Equals(obj);
+        public override int GetHashCode() => Value?.GetHashCode() ?? base.GetHashCode();
+
+        public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
+        protected virtual void Dispose(bool disposing) { }
+
+        public static implicit operator Object(int value) => new Object(value);
+        public static implicit operator Object(long value) => new Object(value);
+        public static implicit operator Object(bool value) => new Object(value);
+        public static implicit operator Object(double value) => new Object(value);
+        public static implicit operator Object(string value) => value == null ? null : new Object(value);
+        public static explicit operator int(Object o) => Convert.ToInt32(o.Value);
+        public static explicit operator long(Object o) => Convert.ToInt64(o.Value);
+        public static explicit operator bool(Object o) => Convert.ToBoolean(o.Value);
+        public static explicit operator double(Object o) => Convert.ToDouble(o.Value);
+        public static explicit operator string(Object o) => o?.ToString();
+    }
+}
+
+namespace Android.Runtime
+{
+    /// <summary>Marks a parameter whose int constants Xamarin turned into an enum; nothing to do at run time.</summary>
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute { }
+
+    /// <summary>Xamarin renumbers library resource ids here; the app's generated ids are final, so nothing changes.</summary>
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues() { }
+    }
+
+    /// <summary>A list shared with Java code; here a plain list.</summary>
+    public class JavaList<T> : Java.Lang.Object, IEnumerable<T>
+    {
+        readonly List<T> items = new List<T>();
+
+        public JavaList() { }
+        public JavaList(IEnumerable<T> items) { this.items.AddRange(items); }
+
+        public T this[int index] { get => items[index]; set => items[index] = value; }
+        public int Count => items.Count;
+        public int Size() => items.Count;
+        public Java.Lang.Object Get(int location) => Java.Lang.Object.Wrap(items[location]);
+        public void Add(T item) => items.Add(item);
+        public bool Remove(T item) => items.Remove(item);
+        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
+    }
+}

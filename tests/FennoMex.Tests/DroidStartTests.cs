@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using Android.Host;
+using FennoMex.Common;
+using FennoMex.Droid;
+using Xunit;
+
+namespace FennoMex.Tests
+{
+    /// <summary>
+    /// The app as the device runs it: splash, login screen, settings, the login screen's own checks.
+    /// HOME (LocalApplicationData) and the app's Environment.txt live in a temp folder for each test.
+    /// </summary>
+    [Collection("Global")]
+    public class DroidStartTests : IDisposable
+    {
+        readonly string home = Directory.CreateTempSubdirectory("fennomex-droid-").FullName;
+        readonly string oldHome = Environment.GetEnvironmentVariable("HOME"), oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        readonly string oldFile = AppConstants.fileName, oldUrl = AppConstants.ServiceURL, oldEnvironment = AppConstants.Environment;
+
+        public DroidStartTests()
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
+            AppConstants.fileName = Path.Combine(home, ".local", "share", "Environment.txt");
+        }
+
+        public void Dispose()
+        {
+            Device.Reset();
+            Environment.SetEnvironmentVariable("HOME", oldHome);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldData);
+            (AppConstants.fileName, AppConstants.ServiceURL, AppConstants.Environment) = (oldFile, oldUrl, oldEnvironment);
+            Directory.Delete(home, true);
+        }
+
+        static Device StartAtLogin()
+        {
+            var device = Device.Start(typeof(SplashActivity).Assembly);
+            device.WaitIdle();
+            Assert.IsType<MainActivity>(device.CurrentActivity);
+            return device;
+        }
+
+        [Fact]
+        public void StartShowsSplashThenLoginScreen()
+        {
+            var device = Device.Start(typeof(SplashActivity).Assembly);
+            Assert.Contains("SplashActivity", device.Execute("screen"));
+            device.WaitIdle();
+
+            var screen = device.Execute("screen");
+            Assert.IsType<MainActivity>(device.CurrentActivity);
+            foreach (var view in new[] { "txtUsername EditText", "txtPassword EditText", "btnLogin Button", "btnSettings Button" })
+                Assert.Contains(view, screen);
+            // The manifest's theme (AppTheme, the id SplashActivity sets) picks the login screen's drawables.
+            Assert.Contains("image=enrol_logo2", screen);
+            Assert.Equal(2131689707, Resource.Style.AppTheme);
+            // Without Environment.txt the app keeps its built-in service address.
+            Assert.Equal("WELLEREX", AppConstants.Environment);
+            Assert.Empty(device.UncaughtExceptions);
+        }
+
+        [Fact]
+        public void SettingsAreSavedAndReadBackByTheLoginScreen()
+        {
+            var device = StartAtLogin();
+            device.Execute("tap btnSettings");
+            device.WaitIdle();
+            Assert.Contains("https://enrolment-service.example/EnrolmentAppService/api/", device.Execute("screen"));
+
+            // An empty address is refused and nothing is written.
+            device.Execute("type txtServiceUrl  ");
+            device.Execute("tap btnSave");
+            Assert.Contains("Please enter the service address", device.Execute("screen"));
+            Assert.False(File.Exists(AppConstants.fileName));
+            device.Execute("press OK");
+
+            device.Execute("type txtServiceUrl http://127.0.0.1:5080/api/");
+            device.Execute("type txtEnvironment TEST");
+            device.Execute("tap btnSave");
+            device.WaitIdle();
+            Assert.IsType<MainActivity>(device.CurrentActivity);
+            Assert.Equal("http://127.0.0.1:5080/api/|TEST", File.ReadAllText(AppConstants.fileName));
+
+            // A fresh start of the app reads them back.
+            (AppConstants.ServiceURL, AppConstants.Environment) = (null, null);
+            device = StartAtLogin();
+            Assert.Equal(("http://127.0.0.1:5080/api/", "TEST"), (AppConstants.ServiceURL, AppConstants.Environment));
+            device.Execute("tap btnSettings");
+            device.WaitIdle();
+            Assert.Contains("text=\"http://127.0.0.1:5080/api/\"", device.Execute("screen"));
+        }
+
+        [Fact]
+        public void LoginIsRefusedBeforeAnyServiceCall()
+        {
+            var device = StartAtLogin();
+            device.Execute("type txtUsername nobody");
+            device.Execute("type txtPassword Secret12@");
+            device.Execute("tap btnLogin");
+            device.WaitIdle();
+            Assert.Contains("Dialog: \"Info\" message=\"Please enter valid Username\"", device.Execute("screen"));
+            device.Execute("press OK");
+
+            device.Execute("type txtUsername officer@ralmefen.example");
+            device.Execute("type txtPassword ");
+            // The refusal enabled the button again, so it takes this second tap.
+            Assert.Equal("tapped btnLogin", device.Execute("tap btnLogin"));
+            device.WaitIdle();
+            Assert.Contains("message=\"Please enter Password\"", device.Execute("screen"));
+            Assert.IsType<MainActivity>(device.CurrentActivity);
+        }
+    }
+}
