@@ -679,6 +679,8 @@ namespace FennoMex.Droid
                                 ImageData = MDPictureHelper.CompressToJPeg(newBitmap),
                                 IsLogin = true
                             };
+                            // The server keeps this photo as the officer's image; the app's copy follows it.
+                            Shared.CurrentUser.Officer.OfficerImage = documentRequest.ImageData;
 
                             DocumentController documentController = new DocumentController();
                             documentController.CreateDocument(this, documentRequest);
@@ -791,6 +793,11 @@ namespace FennoMex.Droid
                     ResponseModel<FaceDetectionModel> faceDetectionDataResult = null;
                     ResponseModel<FaceDetectionModel> faceDetectionResultModel = await faceController.ExecuteFaceDetection(takenImageStream, "");
                     faceDetectionDataResult = faceDetectionResultModel;
+                    if (faceDetectionDataResult.Data == null)
+                    {
+                        ValidationMessage = faceDetectionDataResult.Result.Error;
+                        return;
+                    }
 
                     if (faceDetectionDataResult.Data.Glasses.Replace("NoGlasses", "") != "")
                     {

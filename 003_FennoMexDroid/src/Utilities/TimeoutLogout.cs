@@ -23,6 +23,8 @@ namespace FennoMex.Droid.Utilities
             // 30000 ms x 10 = 300000 ms, which is five minutes.
             timer.Interval = (30000 * 10);
             timer.Enabled = true;
+            // Every login calls this: the handler is taken off first so it is added only once.
+            timer.Elapsed -= Timer_Elapsed;
             timer.Elapsed += Timer_Elapsed;
             timer.Start();
             isPaused = false;
@@ -34,6 +36,8 @@ namespace FennoMex.Droid.Utilities
         /// </summary>
         public static void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // After a logout no officer is logged in: nothing to end.
+            if (BusinessLogic.Shared.CurrentUser?.Officer == null) { timer.Stop(); return; }
             // Set first, so user activity calling ResetTimer cannot restart the countdown during
             // logout.
             isPaused = true;
