@@ -718,7 +718,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 // backed out of the scan.
                 if (result == null)
                 {
-                    txtScanResults.Text = "No Barcode scanned.";
+                    message = "No Barcode scanned.";
                 }
                 else
                 {

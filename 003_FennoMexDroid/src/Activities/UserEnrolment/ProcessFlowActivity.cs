@@ -58,8 +58,8 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 }
 
                 // An existing UserEnrolRequest is reused rather than replaced, so its other fields
-                // carry over. Only the session, product response, agreement and session images are
-                // reset here.
+                // carry over. Only the session, product response, agreement, supporting documents
+                // and session images are reset here.
                 if (Shared.UserEnrolRequest == null)
                     Shared.UserEnrolRequest = new UserEnrolmentRequest();
 
@@ -74,6 +74,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 Shared.UserEnrolRequest.Agreement.ApplicantSignature = string.Empty;
                 Shared.UserEnrolRequest.Agreement.OfficerSignature = string.Empty;
                 Shared.UserEnrolRequest.Agreement.Location = string.Empty;
+                Shared.UserEnrolRequest.SecondaryDocuments = new List<SecondaryDocuments>();
                 // Clears images gathered in an earlier enrolment within the same session.
                 SessionObject.SessionImages = new List<string>();
 
