@@ -181,6 +181,9 @@ namespace FennoMex.Tests
             Assert.Single(screen.Split('\n'), l => l.Contains("Session Expired"));
             Assert.DoesNotContain("Logout Failure", screen);
             s.Run("press Okay");
+            // Okay closed every screen of the expired session: back leaves the app.
+            s.Run("back");
+            Assert.Null(s.Device.CurrentActivity);
         }
 
         static string WaitFor(DeviceSession s, Func<bool> done, string text)

@@ -322,14 +322,16 @@ namespace Android.Host
             Destroy(r);
         }
 
-        internal void FinishAffinity(Activity activity) => loop.Post(() =>
+        /// <summary>The activity and those below it are marked at once (as Android does), then finished in turn.</summary>
+        internal void FinishAffinity(Activity activity)
         {
             var r = RecordOf(activity);
             if (r == null) return;
-            var affinity = stack.Take(stack.IndexOf(r) + 1).Reverse().ToList();
+            List<Record> affinity;
+            lock (stack) affinity = stack.Take(stack.IndexOf(r) + 1).Reverse().ToList();
             foreach (var below in affinity) below.Finishing = true;
-            foreach (var below in affinity) FinishNow(below.Activity);
-        });
+            loop.Post(() => { foreach (var below in affinity) FinishNow(below.Activity); });
+        }
 
         /// <summary>The camera covers the caller, takes the next photo handed to it and returns Ok, or Canceled without one.</summary>
         void TakePhoto(Activity from, Intent intent, int requestCode)
