@@ -26,7 +26,6 @@ namespace EnrolmentAppService
         public static EnrolmentServer Build(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
-            builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning); // keeps the console to start-up lines and PINs
             var server = new EnrolmentServer { Store = Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")) };
             server.App = builder.Build();
@@ -52,26 +51,29 @@ namespace EnrolmentAppService
 
         void Map(RouteGroupBuilder api)
         {
+            void Open<T>(string path, Func<T, IResult> work) => api.MapPost(path, (T r) => Locked(() => work(r)));
+            void Post<T>(string path, bool officerOnly, Func<Session, T, IResult> work) =>
+                api.MapPost(path, (HttpRequest h, T r) => Authed(h, officerOnly, s => work(s, r)));
             // Calls open to anyone: logins, reference data and the self-service steps before a user exists.
-            api.MapPost("Officer/Login", (LoginRequest r) => Locked(() => OfficerLogin(r)));
-            api.MapPost("User/Login", (LoginRequest r) => Locked(() => UserLogin(r)));
-            api.MapPost("User/SendOTP", (OtpRequest r) => Locked(() => SendOtp(r)));
-            api.MapPost("Enrolment/Self", (SelfEnrolmentRequest r) => Locked(() => SelfEnrol(r)));
+            Open<LoginRequest>("Officer/Login", OfficerLogin);
+            Open<LoginRequest>("User/Login", UserLogin);
+            Open<OtpRequest>("User/SendOTP", SendOtp);
+            Open<SelfEnrolmentRequest>("Enrolment/Self", SelfEnrol);
             api.MapGet("Client/GetClients", () => Locked(() => Ok(new { Store.Clients })));
             api.MapGet("Product/GetProducts", (HttpRequest h) => Locked(() => GetProducts(h.Query["clientId"])));
             api.MapGet("Enrolment/GetEnrolmentConfig", () => Locked(() =>
                 Ok(new { ProductList = Store.Products, ClientList = Store.Clients, CountriesList = Store.Countries })));
             // Calls that need the bearer token of an open session (401 otherwise); "true" marks those only an
             // officer's session may make, the rest also take a self-enrolled user's.
-            api.MapPost("Officer/UpdateSession", (HttpRequest h, SessionRequest r) => Authed(h, false, s => EndSession(s, r)));
-            api.MapPost("Officer/ChangePassword", (HttpRequest h, ChangePasswordRequest r) => Authed(h, true, s => ChangePassword(s, r)));
-            api.MapPost("Officer/Create", (HttpRequest h, OfficerRequest r) => Authed(h, true, s => CreateOfficer(s, r)));
-            api.MapPost("Officer/Update", (HttpRequest h, OfficerRequest r) => Authed(h, true, s => UpdateOfficer(s, r)));
-            api.MapPost("v1/Enrolment/Agent", (HttpRequest h, AgentEnrolmentRequest r) => Authed(h, true, s => AgentEnrol(s, r)));
+            Post<SessionRequest>("Officer/UpdateSession", false, EndSession);
+            Post<ChangePasswordRequest>("Officer/ChangePassword", true, ChangePassword);
+            Post<OfficerRequest>("Officer/Create", true, CreateOfficer);
+            Post<OfficerRequest>("Officer/Update", true, UpdateOfficer);
+            Post<AgentEnrolmentRequest>("v1/Enrolment/Agent", true, AgentEnrol);
             api.MapGet("Person/GetPerson", (HttpRequest h) => Authed(h, false, s => GetPerson(h.Query["personId"])));
             api.MapGet("Person/GetPersons", (HttpRequest h) => Authed(h, false, s => GetPersons(h.Query["clientId"], h.Query["searchOption"], h.Query["value"])));
-            api.MapPost("Person/Create", (HttpRequest h, Person r) => Authed(h, false, s => CreatePerson(s, r)));
-            api.MapPost("Document/Create", (HttpRequest h, DocumentRequest r) => Authed(h, false, s => CreateDocument(s, r)));
+            Post<Person>("Person/Create", false, CreatePerson);
+            Post<DocumentRequest>("Document/Create", false, CreateDocument);
             api.MapGet("Document/GetDocuments", (HttpRequest h) => Authed(h, false, s => GetDocuments(h.Query["sessionId"], h.Query["personId"])));
         }
 
@@ -97,12 +99,13 @@ namespace EnrolmentAppService
         }
 
         Officer OfficerOf(Session s) => Store.Officers.First(o => o.OfficerId == s.OfficerId);
+        Officer OfficerByEmail(string email) => Store.Officers.FirstOrDefault(o => Same(Store.PersonById(o.PersonId).EmailAddress, email));
+        User UserByEmail(string email) => Store.Users.FirstOrDefault(u => Same(Store.PersonById(u.PersonId).EmailAddress, email));
         string ClientName(Guid clientId) => Store.Clients.FirstOrDefault(c => c.ClientId == clientId)?.Name;
 
         IResult OfficerLogin(LoginRequest r)
         {
-            var person = Store.PersonByEmail(r.UserName, id => Store.Officers.Any(o => o.PersonId == id));
-            var officer = person == null ? null : Store.Officers.First(o => o.PersonId == person.PersonId);
+            var officer = OfficerByEmail(r.UserName);
             if (officer == null || officer.Password != r.Password)
                 return Fail("The e-mail address or password is incorrect.");
             var s = OpenSession(officer.OfficerId, null);
@@ -147,7 +150,7 @@ namespace EnrolmentAppService
                 return Fail("First name, last name and e-mail address are required.");
             if (r.Mode < 0 || r.Mode > admin.Mode)
                 return Fail("An officer's mode may not be above your own.");
-            if (Store.PersonByEmail(r.EmailAddress, id => Store.Officers.Any(o => o.PersonId == id)) != null)
+            if (OfficerByEmail(r.EmailAddress) != null)
                 return Fail(r.EmailAddress + " is already an officer.");
             var clientId = r.ClientId ?? admin.ClientId;
             if (ClientName(clientId) == null)
@@ -182,7 +185,7 @@ namespace EnrolmentAppService
                 return Fail("You may only update your own details.");
             if (isAdmin && (r.Mode < 0 || r.Mode > OfficerOf(caller).Mode))
                 return Fail("An officer's mode may not be above your own.");
-            var other = Store.PersonByEmail(r.EmailAddress, id => Store.Officers.Any(o => o.PersonId == id));
+            var other = OfficerByEmail(r.EmailAddress);
             if (other != null && other.PersonId != officer.PersonId)
                 return Fail(r.EmailAddress + " is already an officer.");
             SetDetails(Store.PersonById(officer.PersonId), r);
@@ -314,7 +317,7 @@ namespace EnrolmentAppService
             if (string.IsNullOrWhiteSpace(r.Mobile) && string.IsNullOrWhiteSpace(r.Email))
                 return Fail("A mobile number or e-mail address is required.");
             string Pin(string to) => string.IsNullOrWhiteSpace(to) ? null : RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6");
-            var otp = new Otp { OTPId = Guid.NewGuid(), SessionId = r.SessionId, Mobile = r.Mobile, Email = r.Email, MobilePin = Pin(r.Mobile), EmailPin = Pin(r.Email) };
+            var otp = new Otp { OTPId = Guid.NewGuid(), Mobile = r.Mobile, Email = r.Email, MobilePin = Pin(r.Mobile), EmailPin = Pin(r.Email) };
             Store.Otps.Add(otp);
             if (otp.MobilePin != null)
                 Console.WriteLine($"SMS to {otp.Mobile}: your one-time PIN is {otp.MobilePin}");
@@ -332,7 +335,7 @@ namespace EnrolmentAppService
                 return Fail("The e-mail address is not the one the PIN was sent to.");
             if (string.IsNullOrEmpty(r.Password))
                 return Fail("A password is required.");
-            if (Store.PersonByEmail(r.EmailAddress, id => Store.Users.Any(u => u.PersonId == id)) != null)
+            if (UserByEmail(r.EmailAddress) != null)
                 return Fail(r.EmailAddress + " already has a user.");
             var person = Enrol(r, new[] { r.SecondaryDocuments }, out var error);
             if (person == null)
@@ -349,8 +352,7 @@ namespace EnrolmentAppService
 
         IResult UserLogin(LoginRequest r)
         {
-            var person = Store.PersonByEmail(r.UserName, id => Store.Users.Any(u => u.PersonId == id));
-            var user = person == null ? null : Store.Users.First(u => u.PersonId == person.PersonId);
+            var user = UserByEmail(r.UserName);
             if (user == null || user.Password != r.Password)
                 return Fail("The e-mail address or password is incorrect.");
             var s = OpenSession(null, user.UserId);

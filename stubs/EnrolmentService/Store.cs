@@ -73,7 +73,6 @@ namespace EnrolmentAppService
         public Guid DocumentId { get; set; }
         public byte DocumentType { get; set; }
         public byte[] ImageData { get; set; }
-        public bool SealBroken { get; set; }
         public Guid? PersonId { get; set; }
         public Guid? SessionId { get; set; }
     }
@@ -81,7 +80,6 @@ namespace EnrolmentAppService
     public class Otp
     {
         public Guid OTPId { get; set; }
-        public Guid SessionId { get; set; }
         public string Mobile { get; set; }
         public string Email { get; set; }
         public string MobilePin { get; set; }
@@ -113,13 +111,10 @@ namespace EnrolmentAppService
         public static Store Load(string path) => JsonSerializer.Deserialize<Store>(File.ReadAllText(path));
 
         public Person PersonById(Guid? id) => Persons.FirstOrDefault(p => p.PersonId == id);
-
-        public Person PersonByEmail(string email, Func<Guid, bool> owner) =>
-            Persons.FirstOrDefault(p => p.PersonId.HasValue && string.Equals(p.EmailAddress, email?.Trim(), StringComparison.OrdinalIgnoreCase) && owner(p.PersonId.Value));
     }
 
-    // Request bodies, as the app's models serialise them.
-    public class LoginRequest { public string UserName { get; set; } public string Password { get; set; } public string DeviceId { get; set; } }
+    // Request bodies as the app's models serialise them, with the fields the service reads.
+    public class LoginRequest { public string UserName { get; set; } public string Password { get; set; } }
     public class SessionRequest { public Guid SessionId { get; set; } public Guid? OfficerId { get; set; } public Guid? UserId { get; set; } }
     public class ChangePasswordRequest { public Guid? OfficerId { get; set; } public string Password { get; set; } }
 
@@ -145,20 +140,12 @@ namespace EnrolmentAppService
         public bool IsLogin { get; set; }
     }
 
-    public class OtpRequest { public Guid SessionId { get; set; } public string Mobile { get; set; } public string Email { get; set; } }
+    public class OtpRequest { public string Mobile { get; set; } public string Email { get; set; } }
 
     public class PrimaryDocuments { public byte DocumentType { get; set; } public string IdentityDocument { get; set; } public string ApplicantProfile { get; set; } }
     public class SecondaryDocuments { public byte DocumentType { get; set; } public string DocumentData { get; set; } public string DocumentCaption { get; set; } }
 
-    public class Agreement
-    {
-        public string CertificateType { get; set; }
-        public string Answer1 { get; set; }
-        public string Answer2 { get; set; }
-        public string Location { get; set; }
-        public string ApplicantSignature { get; set; }
-        public string OfficerSignature { get; set; }
-    }
+    public class Agreement { public string Location { get; set; } public string ApplicantSignature { get; set; } public string OfficerSignature { get; set; } }
 
     public class EnrolmentRequest
     {

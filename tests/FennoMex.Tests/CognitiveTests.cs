@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
+using static FennoMex.Tests.CognitiveImages;
 
 namespace FennoMex.Tests
 {
@@ -54,9 +55,6 @@ namespace FennoMex.Tests
     [Collection("Global")]
     public class CognitiveFaceTests
     {
-        static MemoryStream S(byte[] bytes) => CognitiveImages.S(bytes);
-        static byte[] Photo(int seed, SKEncodedImageFormat format = SKEncodedImageFormat.Png) => CognitiveImages.Photo(seed, format);
-
         [Fact]
         public async Task ExecuteFaceDetection_FindsOneFaceOrReportsNone()
         {
@@ -135,12 +133,12 @@ namespace FennoMex.Tests
 
     public class CognitiveOcrTests
     {
-        static readonly byte[] IdCard = CognitiveImages.Text("Surname: NKOSI", "Names: THANDO", "Number: 8001015009087", "Republic of South Africa");
+        static readonly byte[] IdCard = Text("Surname: NKOSI", "Names: THANDO", "Number: 8001015009087", "Republic of South Africa");
 
         [Fact]
         public async Task OCRController_ReturnsWordsOfPrintedText()
         {
-            var result = await new OCRController().GetImageTask(CognitiveImages.S(IdCard));
+            var result = await new OCRController().GetImageTask(S(IdCard));
             Assert.True(result.Success);
             Assert.Equal("en", result.Language);
             foreach (var word in new[] { "Surname:", "NKOSI", "Names:", "THANDO", "8001015009087", "Africa" })
@@ -151,7 +149,7 @@ namespace FennoMex.Tests
         [Fact]
         public async Task OCRVisionController_ReturnsRegionsLinesAndWordsAsJson()
         {
-            var result = await new OCRVisionController().GetImageTask(CognitiveImages.S(IdCard));
+            var result = await new OCRVisionController().GetImageTask(S(IdCard));
             var lines = JObject.Parse(result.JsonContent)["Regions"].SelectMany(r => r["Lines"]).ToList();
             Assert.Equal(new[] { "Surname: NKOSI", "Names: THANDO", "Number: 8001015009087", "Republic of South Africa" },
                 lines.Select(l => string.Join(" ", l["Words"].Select(w => (string)w["Text"]))));
@@ -160,7 +158,7 @@ namespace FennoMex.Tests
             Assert.InRange(box[0], 50, 70);
 
             // The service's error message comes back when the bytes are no image.
-            var error = await Assert.ThrowsAsync<Exception>(() => new OCRVisionController().GetImageTask(CognitiveImages.S(new byte[] { 1, 2, 3 })));
+            var error = await Assert.ThrowsAsync<Exception>(() => new OCRVisionController().GetImageTask(S(new byte[] { 1, 2, 3 })));
             Assert.StartsWith("Input data is not a valid image", error.Message);
         }
     }

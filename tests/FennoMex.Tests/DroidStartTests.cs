@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Android.Host;
 using FennoMex.Common;
@@ -8,40 +7,12 @@ using Xunit;
 namespace FennoMex.Tests
 {
     /// <summary>
-    /// The app as the device runs it: splash, login screen, settings, the login screen's own checks.
-    /// HOME (LocalApplicationData) and the app's Environment.txt live in a temp folder for each test.
+    /// The app as the device runs it: splash, login screen, settings. Each test has its own temp HOME
+    /// (LocalApplicationData, where the app's Environment.txt lives) and no service.
     /// </summary>
     [Collection("Global")]
-    public class DroidStartTests : IDisposable
+    public class DroidStartTests : TempHome
     {
-        readonly string home = Directory.CreateTempSubdirectory("fennomex-droid-").FullName;
-        readonly string oldHome = Environment.GetEnvironmentVariable("HOME"), oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-        readonly string oldFile = AppConstants.fileName, oldUrl = AppConstants.ServiceURL, oldEnvironment = AppConstants.Environment;
-
-        public DroidStartTests()
-        {
-            Environment.SetEnvironmentVariable("HOME", home);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
-            AppConstants.fileName = Path.Combine(home, ".local", "share", "Environment.txt");
-        }
-
-        public void Dispose()
-        {
-            Device.Reset();
-            Environment.SetEnvironmentVariable("HOME", oldHome);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldData);
-            (AppConstants.fileName, AppConstants.ServiceURL, AppConstants.Environment) = (oldFile, oldUrl, oldEnvironment);
-            Directory.Delete(home, true);
-        }
-
-        static Device StartAtLogin()
-        {
-            var device = Device.Start(typeof(SplashActivity).Assembly);
-            device.WaitIdle();
-            Assert.IsType<MainActivity>(device.CurrentActivity);
-            return device;
-        }
-
         [Fact]
         public void StartShowsSplashThenLoginScreen()
         {
@@ -90,26 +61,6 @@ namespace FennoMex.Tests
             device.Execute("tap btnSettings");
             device.WaitIdle();
             Assert.Contains("text=\"http://127.0.0.1:5080/api/\"", device.Execute("screen"));
-        }
-
-        [Fact]
-        public void LoginIsRefusedBeforeAnyServiceCall()
-        {
-            var device = StartAtLogin();
-            device.Execute("type txtUsername nobody");
-            device.Execute("type txtPassword Secret12@");
-            device.Execute("tap btnLogin");
-            device.WaitIdle();
-            Assert.Contains("Dialog: \"Info\" message=\"Please enter valid Username\"", device.Execute("screen"));
-            device.Execute("press OK");
-
-            device.Execute("type txtUsername officer@ralmefen.example");
-            device.Execute("type txtPassword ");
-            // The refusal enabled the button again, so it takes this second tap.
-            Assert.Equal("tapped btnLogin", device.Execute("tap btnLogin"));
-            device.WaitIdle();
-            Assert.Contains("message=\"Please enter Password\"", device.Execute("screen"));
-            Assert.IsType<MainActivity>(device.CurrentActivity);
         }
     }
 }

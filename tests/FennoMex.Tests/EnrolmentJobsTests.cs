@@ -1,11 +1,10 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using FennoMex.BusinessLogic;
 using FennoMex.Droid;
 using FennoMex.Droid.Activities.UserEnrolment;
 using Xunit;
+using static FennoMex.Tests.DeviceSession;
 
 namespace FennoMex.Tests
 {
@@ -19,9 +18,7 @@ namespace FennoMex.Tests
     {
         const string IdNumber = "9001015009087";
 
-        static string Img(DeviceSession s, Func<string, string> make) => s.File_(home => make(Path.Combine(home, "img")));
-
-        static string Face(DeviceSession s, int seed, int take = 0) => Img(s, f => TestImages.Face(f, seed, take));
+        static string Face(DeviceSession s, int seed, int take = 0) => TestImages.Face(s.Home, seed, take);
 
         /// <summary>Logs in with a password and a photo (a first login: the photo becomes the officer's stored image).</summary>
         static void LogIn(DeviceSession s, string email, string password, int face)
@@ -33,13 +30,13 @@ namespace FennoMex.Tests
         /// <summary>From Home: New Enrolment, Step 1 with the scanned ID card number and the document photo, Next (OCR).</summary>
         static string ToSupportingDocuments(DeviceSession s, int applicant, string surname, string names, bool book = false) =>
             s.Run("tap btnNewEnrolment", "tap btnStep1Next", $"select spIdentity {(book ? 1 : 2)}",
-                $"camera {Img(s, f => TestImages.Barcode(f, IdNumber))}", "tap btnBarcodeScan", book ? "press Scan ID Document" : "press Scan ID Card",
-                $"camera {Img(s, f => TestImages.IdDocument(f, applicant, surname, names, book))}", "tap btnOpenCamera", "press Open Camera",
+                $"camera {TestImages.Barcode(s.Home, IdNumber)}", "tap btnBarcodeScan", book ? "press Scan ID Document" : "press Scan ID Card",
+                $"camera {TestImages.IdDocument(s.Home, applicant, surname, names, book)}", "tap btnOpenCamera", "press Open Camera",
                 "tap btnEnrolScreen2Next");
 
         /// <summary>Adds a captioned supporting document.</summary>
         static string AddDocument(DeviceSession s, string caption) =>
-            s.Run("tap btnCapture", $"type etTextLabel {caption}", $"camera {Img(s, TestImages.NoBarcode)}", "tap ok");
+            s.Run("tap btnCapture", $"type etTextLabel {caption}", $"camera {TestImages.NoBarcode(s.Home)}", "tap ok");
 
         /// <summary>Step 2 filled in (client picked unless the officer is fixed to one) and the applicant's photo taken.</summary>
         static string Step2(DeviceSession s, int applicantFace, string email, string product, bool pickClient = true)
@@ -60,9 +57,9 @@ namespace FennoMex.Tests
         [Fact]
         public async Task EnrolmentWithAgreementRunsFromHomeToTheServerAndIsApproved()
         {
-            await using var s = await DeviceSession.StartAsync();
+            await using var s = await StartAsync();
             s.Run("location -26.2041 28.0473");
-            LogIn(s, DeviceSession.Admin, DeviceSession.AdminPw, 5);
+            LogIn(s, Admin, AdminPw, 5);
 
             var screen = ToSupportingDocuments(s, 21, "Mokoena", "Lerato");
             Assert.IsType<SupportingDocument>(s.Device.CurrentActivity);
@@ -122,8 +119,8 @@ namespace FennoMex.Tests
         [Fact]
         public async Task FaceMismatchGoesOnAsPendingAfterTheStep3To5Refusals()
         {
-            await using var s = await DeviceSession.StartAsync();
-            LogIn(s, DeviceSession.Admin, DeviceSession.AdminPw, 5);
+            await using var s = await StartAsync();
+            LogIn(s, Admin, AdminPw, 5);
             ToSupportingDocuments(s, 22, "Ndlovu", "Sipho");
             s.Run("tap btnNext", "tap btnShowSpinnerDialog", "pick Kenya");
             // Another person's face on the applicant photo.
@@ -156,10 +153,10 @@ namespace FennoMex.Tests
         [Fact]
         public async Task NoAgreementProductSkipsToStep5AndASecondEnrolmentKeepsItsOwnDocuments()
         {
-            await using var s = await DeviceSession.StartAsync();
+            await using var s = await StartAsync();
             s.Run("location -26.2041 28.0473");
             // A mode-1 officer is fixed to their own client.
-            LogIn(s, DeviceSession.Officer, DeviceSession.OfficerPw, 8);
+            LogIn(s, Officer, OfficerPw, 8);
             for (int i = 0; i < 2; i++)
             {
                 ToSupportingDocuments(s, 31 + i, i == 0 ? "Khumalo" : "Botha", i == 0 ? "Thabo" : "Anna", book: i == 1);
@@ -184,13 +181,13 @@ namespace FennoMex.Tests
         [Fact]
         public async Task Step1RefusesAMissingNumberOrPhoto()
         {
-            await using var s = await DeviceSession.StartAsync();
-            LogIn(s, DeviceSession.Admin, DeviceSession.AdminPw, 5);
+            await using var s = await StartAsync();
+            LogIn(s, Admin, AdminPw, 5);
             var screen = s.Run("tap btnNewEnrolment", "tap btnStep1Next", "select spIdentity 2");
             Assert.Contains("txtScanResults TextView text=\"Identity Number: 000 000 000\"", screen);
             Assert.Contains("btnOpenCamera Button text=\"Take Photo\" disabled", screen);
 
-            screen = s.Run($"camera {Img(s, TestImages.NoBarcode)}", "tap btnBarcodeScan", "press Scan ID Card");
+            screen = s.Run($"camera {TestImages.NoBarcode(s.Home)}", "tap btnBarcodeScan", "press Scan ID Card");
             Assert.Contains("txtScanResults TextView text=\"No Barcode scanned.\"", screen);
             screen = s.Run("tap btnBarcodeScan", "press Add ID Number", "type edtBarcode", "press Submit");
             Assert.Contains("Toast: \"ID Number cannot be empty\"", screen);
@@ -205,8 +202,8 @@ namespace FennoMex.Tests
         [Fact]
         public async Task SupportingDocumentsNeedACaptionAndDeleteRemovesOnlyThatOne()
         {
-            await using var s = await DeviceSession.StartAsync();
-            LogIn(s, DeviceSession.Admin, DeviceSession.AdminPw, 5);
+            await using var s = await StartAsync();
+            LogIn(s, Admin, AdminPw, 5);
             ToSupportingDocuments(s, 21, "Mokoena", "Lerato");
             Assert.Contains("etTextLabel EditText text=\"\" hint=\"Document label\" error=\"Please enter a label\"", s.Run("tap btnCapture", "tap ok"));
             s.Run("back");
@@ -222,8 +219,8 @@ namespace FennoMex.Tests
         [Fact]
         public async Task Step2RefusesInvalidDetailsARegisteredEmailAndAPhotoWithoutAFace()
         {
-            await using var s = await DeviceSession.StartAsync();
-            LogIn(s, DeviceSession.Admin, DeviceSession.AdminPw, 5);
+            await using var s = await StartAsync();
+            LogIn(s, Admin, AdminPw, 5);
             ToSupportingDocuments(s, 21, "Mokoena", "Lerato");
             Shared.Country = null;   // as in a new app process, with no device location
             var screen = s.Run("tap btnNext", "type txtFirstName", "type txtLastName", "tap btnEnrolScreen3Next");
@@ -247,7 +244,7 @@ namespace FennoMex.Tests
 
             AssertDialog(s.Run("type txtEmail naledi.dube@example.com", "tap btnEnrolScreen3Next"), "naledi.dube@example.com is already registered as a RALMEFEN client");
             s.Run("press OK", "type txtEmail lerato@example.com", "tap btnEnrolScreen3Next");
-            AssertDialog(s.Run($"camera {Img(s, TestImages.NoFace)}", "press Go"), "No faces were returned in the picture that was taken");
+            AssertDialog(s.Run($"camera {TestImages.NoFace(s.Home)}", "press Go"), "No faces were returned in the picture that was taken");
             Assert.IsType<EnrolmentStep2Activity>(s.Device.CurrentActivity);
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using FennoMex.BusinessLogic;
@@ -121,34 +120,25 @@ namespace FennoMex.Tests
         [Fact]
         public void StoresSearchesAndDeletesApplications()
         {
-            var home = Environment.GetEnvironmentVariable("HOME");
-            var temp = Directory.CreateTempSubdirectory().FullName;
-            Environment.SetEnvironmentVariable("HOME", temp);
-            Directory.CreateDirectory(Path.Combine(temp, "Documents"));
-            try
-            {
-                var helper = new SQLiteHelper();
-                Assert.True(File.Exists(Path.Combine(temp, "Documents", "FennoMex.db")));
-                helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "XA123", Value = "first" });
-                helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "XA123", Value = "second" });
-                helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "O'Neil", Value = "q" });
-                helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "B2", Value = "b" });
-                helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "C3", Value = "c" });
-                Assert.Equal(4, helper.GetAllPolicyApplications().Count);
-                Assert.Equal("second", Assert.Single(helper.SearchPolicyApplicationDatabase("a12")).Value);
+            using var home = new TempHome();
+            Directory.CreateDirectory(Path.Combine(home.Home, "Documents"));
+            var helper = new SQLiteHelper();
+            Assert.True(File.Exists(Path.Combine(home.Home, "Documents", "FennoMex.db")));
+            helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "XA123", Value = "first" });
+            helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "XA123", Value = "second" });
+            helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "O'Neil", Value = "q" });
+            helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "B2", Value = "b" });
+            helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "C3", Value = "c" });
+            Assert.Equal(4, helper.GetAllPolicyApplications().Count);
+            Assert.Equal("second", Assert.Single(helper.SearchPolicyApplicationDatabase("a12")).Value);
 
-                Assert.True(helper.DeletePolicyApplication("XA123"));
-                Assert.False(helper.DeletePolicyApplication("XA123"));
-                Assert.True(helper.DeleteSelectedPolicyApplciations("'O''Neil', B2"));
-                Assert.Equal("C3", Assert.Single(helper.GetAllPolicyApplications()).IDNumber);
-                Assert.True(helper.DeleteAllApplications());
-                Assert.Empty(helper.GetAllPolicyApplications());
-                helper.db.Close();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("HOME", home);
-            }
+            Assert.True(helper.DeletePolicyApplication("XA123"));
+            Assert.False(helper.DeletePolicyApplication("XA123"));
+            Assert.True(helper.DeleteSelectedPolicyApplciations("'O''Neil', B2"));
+            Assert.Equal("C3", Assert.Single(helper.GetAllPolicyApplications()).IDNumber);
+            Assert.True(helper.DeleteAllApplications());
+            Assert.Empty(helper.GetAllPolicyApplications());
+            helper.db.Close();
         }
     }
 }

@@ -20,15 +20,10 @@ namespace FennoMex.Tests
     [Collection("Global")]
     public class LoginJobsTests
     {
-        static void Dialog(string screen, string title, string message) =>
-            Assert.Contains($"Dialog: \"{title}\" message=\"{message}\"", screen);
-
         static EnrolmentAppService.Officer OfficerOf(DeviceSession s, string email) =>
             s.Server.Store.Officers.Single(o => s.Server.Store.PersonById(o.PersonId).EmailAddress == email);
 
         static bool SessionOpen(DeviceSession s, Guid sessionId) => s.Server.Store.Sessions.Single(x => x.SessionId == sessionId).Open;
-
-        static string Logout(DeviceSession s) => s.Run("tap btnLogout", "press Yes");
 
         [Fact]
         public async Task FirstLoginUploadsThePhotoAsTheOfficersImageAndOpensHome()
@@ -54,7 +49,10 @@ namespace FennoMex.Tests
         {
             await using var s = await StartAsync();
             Dialog(s.Run("type txtUsername admin", "tap btnLogin"), "Info", "Please enter valid Username");
-            Dialog(s.Run("press OK", $"type txtUsername {Admin}", "tap btnLogin"), "Info", "Please enter Password");
+            s.Run("press OK", $"type txtUsername {Admin}");
+            // The refusal enabled the button again, so it takes this second tap.
+            Assert.Equal("tapped btnLogin", s.Device.Execute("tap btnLogin"));
+            Dialog(s.Run("wait"), "Info", "Please enter Password");
             Dialog(s.Run("press OK", "type txtPassword nope", "tap btnLogin"), "Login Failure", "The e-mail address or password is incorrect.");
             s.Run("press OK");
             Dialog(s.Login(Admin, AdminPw, TestImages.NoFace(s.Home)), "Info", "No faces were returned in the picture that was taken");
@@ -69,11 +67,11 @@ namespace FennoMex.Tests
         {
             await using var s = await StartAsync();
             s.Login(Admin, AdminPw, TestImages.Face(s.Home, 5));
-            Logout(s);
+            s.Logout();
 
             s.Login(Admin, AdminPw, TestImages.Face(s.Home, 5, 1));
             Assert.IsType<HomeActivity>(s.Device.CurrentActivity);
-            Logout(s);
+            s.Logout();
             var stored = OfficerOf(s, Admin).OfficerImage;
 
             var screen = s.Login(Admin, AdminPw, TestImages.Face(s.Home, 9));
@@ -106,7 +104,7 @@ namespace FennoMex.Tests
             Assert.IsType<HomeActivity>(s.Device.CurrentActivity);
             Assert.Equal(("Falcon#Ridge58", false), (officer.Password, officer.ChangePassword));
 
-            Logout(s);
+            s.Logout();
             s.Login(Officer, "Falcon#Ridge58", TestImages.Face(s.Home, 11, 1));
             Assert.IsType<HomeActivity>(s.Device.CurrentActivity);
         }
@@ -143,7 +141,7 @@ namespace FennoMex.Tests
             Dialog(s.Run("tap btnNewEnrolment"), "Info", "Your user is currently block. Please contact your administrator.");
             Dialog(s.Run("press OK", "tap btnUsers"), "Info", "Your user access level does not allow you to View/Add Users.");
             s.Run("press OK");
-            Logout(s);
+            s.Logout();
 
             s.Login(Officer, OfficerPw, TestImages.Face(s.Home, 8));
             Dialog(s.Run("tap btnUsers"), "Info", "Your user access level does not allow you to View/Add Users.");
@@ -174,7 +172,7 @@ namespace FennoMex.Tests
             var second = Shared.CurrentUser.Officer.SessionId;
             var timer = (System.Timers.Timer)typeof(TimeoutLogout).GetField("timer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             timer.Interval = 50;
-            screen = WaitFor(s, () => !SessionOpen(s, second), "Session Expired");
+            WaitFor(s, () => !SessionOpen(s, second), "Session Expired");
             Thread.Sleep(500);
             screen = s.Run("wait");
             Assert.IsType<MainActivity>(s.Device.CurrentActivity);

@@ -5,6 +5,7 @@ using FennoMex.BusinessLogic;
 using FennoMex.Droid.Activities.UserAccount;
 using FennoMex.Droid.Activities.ViewAllOfficers;
 using Xunit;
+using static FennoMex.Tests.DeviceSession;
 
 namespace FennoMex.Tests
 {
@@ -15,12 +16,10 @@ namespace FennoMex.Tests
     [Collection("Global")]
     public class OfficerJobsTests
     {
-        static string Dialog(string title, string message) => $"Dialog: \"{title}\" message=\"{message}\"";
-
-        /// <summary>Logs in (first login: any face) and opens Users, then the given button on ViewAllOfficers.</summary>
-        static string OpenFromUsers(DeviceSession s, string email, string password, int face, string button)
+        /// <summary>Logs the admin in (first login: any face) and opens Users, then the given button on ViewAllOfficers.</summary>
+        static string OpenFromUsers(DeviceSession s, string button)
         {
-            s.Login(email, password, s.File_(f => TestImages.Face(f, face)));
+            s.Login(Admin, AdminPw, TestImages.Face(s.Home, 5));
             s.Run("tap btnUsers");
             Assert.IsType<ViewAllOfficersActivity>(s.Device.CurrentActivity);
             return s.Run("tap " + button);
@@ -33,17 +32,16 @@ namespace FennoMex.Tests
         [Fact]
         public async Task AdminAddsOfficerWhoLogsInWithTheFirstPassword()
         {
-            await using var s = await DeviceSession.StartAsync();
-            var screen = OpenFromUsers(s, DeviceSession.Admin, DeviceSession.AdminPw, 5, "btnAddnewOfficer");
+            await using var s = await StartAsync();
+            var screen = OpenFromUsers(s, "btnAddnewOfficer");
             Assert.IsType<AddEnrolmentOfficerActivity>(s.Device.CurrentActivity);
             Assert.Contains("\"Add Officer\"", screen);
             Assert.Contains("txtCountryCodeAdd EditText text=\"+27\"", screen);
             Assert.Contains("selected=1 \"Normal\"", screen);
 
             s.Run("select spOfficerMode Admin");
-            Assert.Contains(Dialog("Info", "Add this Enrolment Officer?"),
-                Fill(s, "9202025009086", "Sipho", "Dlamini", "sipho.dlamini@ralmefen.example", "821234599"));
-            Assert.Contains(Dialog("Info", "Officer Successfully Created."), s.Run("press Add"));
+            Dialog(Fill(s, "9202025009086", "Sipho", "Dlamini", "sipho.dlamini@ralmefen.example", "821234599"), "Info", "Add this Enrolment Officer?");
+            Dialog(s.Run("press Add"), "Info", "Officer Successfully Created.");
             s.Run("press OK");
             Assert.IsType<ViewAllOfficersActivity>(s.Device.CurrentActivity);
 
@@ -56,8 +54,9 @@ namespace FennoMex.Tests
             Assert.Equal((2, "Password1", true), (officer.Mode, officer.Password, officer.ChangePassword));
 
             // The new officer logs in with the first password and is sent to change it.
-            s.Run("back", "tap btnLogout", "press Yes");
-            s.Login("sipho.dlamini@ralmefen.example", "Password1", s.File_(f => TestImages.Face(f, 11)));
+            s.Run("back");
+            s.Logout();
+            s.Login("sipho.dlamini@ralmefen.example", "Password1", TestImages.Face(s.Home, 11));
             Assert.IsType<ChangePasswordActivity>(s.Device.CurrentActivity);
             Assert.Equal(officer.OfficerId, Shared.CurrentUser.Officer.OfficerId);
             Assert.Empty(s.Device.UncaughtExceptions);
@@ -66,8 +65,8 @@ namespace FennoMex.Tests
         [Fact]
         public async Task AddOfficerRefusals()
         {
-            await using var s = await DeviceSession.StartAsync();
-            OpenFromUsers(s, DeviceSession.Admin, DeviceSession.AdminPw, 5, "btnAddnewOfficer");
+            await using var s = await StartAsync();
+            OpenFromUsers(s, "btnAddnewOfficer");
             int officers = s.Server.Store.Officers.Count;
             foreach (var (entries, message) in new[]
             {
@@ -80,27 +79,28 @@ namespace FennoMex.Tests
                 (new[] { "9202025009086", "Sipho", "Dlamini", "sipho@ralmefen.example", "82123" }, "Please enter a valid Mobile Number"),
             })
             {
-                Assert.Contains(Dialog("Validation", message), Fill(s, entries[0], entries[1], entries[2], entries[3], entries[4]));
+                Dialog(Fill(s, entries[0], entries[1], entries[2], entries[3], entries[4]), "Validation", message);
                 s.Run("press OK");
             }
 
             // The server refuses an e-mail it already has and a mode above the admin's own.
-            Fill(s, "9202025009086", "Sipho", "Dlamini", DeviceSession.Officer, "821234599");
-            Assert.Contains(Dialog("Add Officer Failed", DeviceSession.Officer + " is already an officer."), s.Run("press Add"));
+            Fill(s, "9202025009086", "Sipho", "Dlamini", Officer, "821234599");
+            Dialog(s.Run("press Add"), "Add Officer Failed", Officer + " is already an officer.");
             s.Run("press OK", "type txtEmailAdd sipho@ralmefen.example", "select spOfficerMode Super", "tap btnAddOfficer");
-            Assert.Contains(Dialog("Add Officer Failed", "An officer's mode may not be above your own."), s.Run("press Add"));
+            Dialog(s.Run("press Add"), "Add Officer Failed", "An officer's mode may not be above your own.");
             s.Run("press OK", "select spOfficerMode Normal", "tap btnAddOfficer");
             Assert.DoesNotContain("Dialog:", s.Run("press Cancel"));
             Assert.Equal(officers, s.Server.Store.Officers.Count);
             Assert.IsType<AddEnrolmentOfficerActivity>(s.Device.CurrentActivity);
 
             // A mode-1 officer never reaches Users from Home; started directly, the screen refuses Add.
-            s.Run("back", "back", "tap btnLogout", "press Yes");
-            s.Login(DeviceSession.Officer, DeviceSession.OfficerPw, s.File_(f => TestImages.Face(f, 8)));
+            s.Run("back", "back");
+            s.Logout();
+            s.Login(Officer, OfficerPw, TestImages.Face(s.Home, 8));
             var home = s.Device.CurrentActivity;
             home.StartActivity(new Intent(home, typeof(ViewAllOfficersActivity)));
             s.Device.WaitIdle();
-            Assert.Contains(Dialog("Info", "You have insufficient permissions for this action."), s.Run("tap btnAddnewOfficer"));
+            Dialog(s.Run("tap btnAddnewOfficer"), "Info", "You have insufficient permissions for this action.");
             s.Run("press OK");
             Assert.IsType<ViewAllOfficersActivity>(s.Device.CurrentActivity);
         }
@@ -108,19 +108,19 @@ namespace FennoMex.Tests
         [Fact]
         public async Task OfficerUpdatesOwnDetails()
         {
-            await using var s = await DeviceSession.StartAsync();
-            var screen = OpenFromUsers(s, DeviceSession.Admin, DeviceSession.AdminPw, 5, "btnUpdateOfficer");
+            await using var s = await StartAsync();
+            var screen = OpenFromUsers(s, "btnUpdateOfficer");
             Assert.IsType<UpdateEnrolmentOfficerActivity>(s.Device.CurrentActivity);
             Assert.Contains("\"Update Officer\"", screen);
             foreach (var shown in new[] { "txtFirstNameUpdate EditText text=\"Aino\"", "txtLastNameUpdate EditText text=\"Virtanen\"", "txtIDNumberUpdate EditText text=\"8001015009087\"" })
                 Assert.Contains(shown, screen);
 
             s.Run("type txtFirstNameUpdate Aino-Maria", "type txtIDNumberUpdate 8001015009088");
-            Assert.Contains(Dialog("Info", "Update Officer information?"), s.Run("tap btnUpdateOfficer"));
-            Assert.Contains(Dialog("Info", "Officer Successfully Updated."), s.Run("press Update"));
+            Dialog(s.Run("tap btnUpdateOfficer"), "Info", "Update Officer information?");
+            Dialog(s.Run("press Update"), "Info", "Officer Successfully Updated.");
 
             var person = s.Server.Store.PersonById(Shared.CurrentUser.Officer.PersonId);
-            Assert.Equal(("Aino-Maria", "Virtanen", "8001015009088", DeviceSession.Admin), (person.FirstName, person.LastName, person.IdentityNumber, person.EmailAddress));
+            Assert.Equal(("Aino-Maria", "Virtanen", "8001015009088", Admin), (person.FirstName, person.LastName, person.IdentityNumber, person.EmailAddress));
             Assert.Equal(2, s.Server.Store.Officers.Single(o => o.PersonId == person.PersonId).Mode);
             Assert.Equal("Aino-Maria", Shared.PersonResponse.Person.FirstName);
             s.Run("press OK");
@@ -132,11 +132,11 @@ namespace FennoMex.Tests
         [Fact]
         public async Task UpdateOwnDetailsRefusals()
         {
-            await using var s = await DeviceSession.StartAsync();
-            OpenFromUsers(s, DeviceSession.Admin, DeviceSession.AdminPw, 5, "btnUpdateOfficer");
-            Assert.Contains(Dialog("Validation", "First Name cannot contain special characters"), s.Run("type txtFirstNameUpdate Aino(", "tap btnUpdateOfficer"));
+            await using var s = await StartAsync();
+            OpenFromUsers(s, "btnUpdateOfficer");
+            Dialog(s.Run("type txtFirstNameUpdate Aino(", "tap btnUpdateOfficer"), "Validation", "First Name cannot contain special characters");
             s.Run("press OK", "type txtFirstNameUpdate Aino");
-            Assert.Contains(Dialog("Validation", "Last Name cannot contain special characters"), s.Run("type txtLastNameUpdate Vir/tanen", "tap btnUpdateOfficer"));
+            Dialog(s.Run("type txtLastNameUpdate Vir/tanen", "tap btnUpdateOfficer"), "Validation", "Last Name cannot contain special characters");
 
             var screen = s.Run("press OK", "type txtFirstNameUpdate", "type txtLastNameUpdate", "type txtIDNumberUpdate", "tap btnUpdateOfficer");
             Assert.DoesNotContain("Dialog:", screen);

@@ -10,6 +10,7 @@ using FennoMex.ServiceModel;
 using FennoMex.ServiceModel.Model;
 using FennoMex.ServiceModel.Operations;
 using Xunit;
+using static FennoMex.Tests.DeviceSession;
 using Svc = EnrolmentAppService;
 
 namespace FennoMex.Tests
@@ -21,7 +22,7 @@ namespace FennoMex.Tests
     [Collection("Global")]
     public class ServiceTests : IAsyncLifetime
     {
-        const string Admin = "admin@ralmefen.example", AdminPw = "Tiger#Lamp42", Officer = "officer@ralmefen.example", OfficerPw = "Crane@Pond73";
+        const string Officer = DeviceSession.Officer; // else ambiguous with the model type Officer
         static readonly Guid Ralmefen = Guid.Parse("6b250f9a-6795-4ae0-85cd-fc126344edb2"), Kestrel = Guid.Parse("3a1c40bb-6483-481d-a7d6-c899f9ec2e15"),
             Standard = Guid.Parse("14b3f6af-c392-4f7f-8e33-0f8aee081fc6"), Savings = Guid.Parse("e19afae5-de52-4e9c-b4b8-e14705deed18");
 
@@ -122,9 +123,8 @@ namespace FennoMex.Tests
             var request = new OfficerCreateRequest
             {
                 SessionId = admin.Officer.SessionId, ClientId = admin.Officer.ClientId, FirstName = "Mika", LastName = "Salo", IDNumber = "9106065009082",
-                Mobile = "+27825550000", EmailAddress = "mika@ralmefen.example", Mode = (int)EnrolmentOfficerMode.Normal
+                Mobile = "+27825550000", EmailAddress = "mika@ralmefen.example", Mode = (int)EnrolmentOfficerMode.Super
             };
-            request.Mode = (int)EnrolmentOfficerMode.Super;
             Failed(await Call<OfficerCreateResponse>(d => new OfficerAccountController().CreateOfficer(d, request)), "An officer's mode may not be above your own.");
             request.Mode = (int)EnrolmentOfficerMode.Normal;
             var r = await Call<OfficerCreateResponse>(d => new OfficerAccountController().CreateOfficer(d, request));
@@ -172,7 +172,7 @@ namespace FennoMex.Tests
             await Login(Officer, OfficerPw);
             var hit = await Call<PersonsResponse>(d => new PersonController().ReturnPersons(d, Ralmefen.ToString(), 8, "NALEDI.dube@example.com"));
             Assert.True(hit.Ok);
-            Assert.Equal(Db.PersonByEmail("naledi.dube@example.com", _ => true).PersonId, Assert.Single(hit.Data.Persons).PersonId);
+            Assert.Equal(Db.Persons.Single(p => p.EmailAddress == "naledi.dube@example.com").PersonId, Assert.Single(hit.Data.Persons).PersonId);
             var otherClient = await Call<PersonsResponse>(d => new PersonController().ReturnPersons(d, Kestrel.ToString(), 8, "naledi.dube@example.com"));
             Assert.True(otherClient.Ok);
             Assert.Empty(otherClient.Data.Persons);
@@ -263,7 +263,7 @@ namespace FennoMex.Tests
             Assert.Equal(3, Db.Documents.Count(x => x.PersonId == stored.PersonId));
 
             // A blocked officer (mode 0) enrols no one.
-            await Login("blocked@ralmefen.example", "Blue$Heron58");
+            await Login(Blocked, BlockedPw);
             Shared.UserEnrolRequest = Applicant(Guid.Empty, "other@example.com");
             var blocked = await Call<UserEnrolmentResponse>(d => new UserEnrolmentController().ProcessUserEnrolment(d));
             Failed(blocked, "Your user is blocked. Please contact your administrator.");

@@ -43,7 +43,7 @@ namespace FennoMex.Tests
         /// <summary>A file that is no decodable image, so the face stand-in finds no face in it.</summary>
         public static string NoFace(string folder)
         {
-            string path = Path.Combine(Directory.CreateDirectory(folder).FullName, "noface.jpg");
+            string path = Path.Combine(folder, "noface.jpg");
             File.WriteAllText(path, "not a picture");
             return path;
         }
@@ -111,7 +111,6 @@ namespace FennoMex.Tests
 
         static string Save(SKBitmap bitmap, string folder, string name, int quality = 92)
         {
-            Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, name);
             using var data = bitmap.Encode(name.EndsWith(".png") ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality);
             File.WriteAllBytes(path, data.ToArray());

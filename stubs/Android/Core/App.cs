@@ -12,7 +12,7 @@ using Android.Widget;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
@@ -20,7 +20,6 @@ namespace Android.App
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
-        public string Theme { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
     }
@@ -49,10 +48,8 @@ namespace Android.App
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public ActionBar ActionBar { get; } = new ActionBar();
         internal int ThemeResId { get; private set; }
-        internal Result ResultCode { get; private set; } = Result.Canceled;
-        internal Intent ResultData { get; private set; }
 
-        public virtual void SetTheme(int resid) => ThemeResId = resid;
+        public void SetTheme(int resid) => ThemeResId = resid;
 
         public void SetContentView(int layoutResID)
         {
@@ -61,24 +58,13 @@ namespace Android.App
             Device.RequestLayout();
         }
 
-        public void SetContentView(View view)
-        {
-            Decor.RemoveAllViews();
-            Decor.AddView(view, view.LayoutParameters ?? new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
-            Device.RequestLayout();
-        }
-
-        public View FindViewById(int id) => Decor.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => Decor.FindViewById<T>(id);
 
         public override void StartActivity(Intent intent) => StartActivityForResult(intent, -1);
 
         public void StartActivityForResult(Intent intent, int requestCode) => HostDevice.StartActivity(this, intent, requestCode);
 
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
-        public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
-
-        public virtual void Finish() => HostDevice.Finish(this);
+        public void Finish() => HostDevice.Finish(this);
 
         /// <summary>Finishes this activity and all below it in the task.</summary>
         public void FinishAffinity() => HostDevice.FinishAffinity(this);
@@ -89,13 +75,8 @@ namespace Android.App
         /// <summary>The device's user grants every permission asked; the answer reaches OnRequestPermissionsResult.</summary>
         public void RequestPermissions(string[] permissions, int requestCode) => HostDevice.RequestPermissions(this, permissions, requestCode);
 
-
         protected virtual void OnCreate(Bundle savedInstanceState) { }
-        protected virtual void OnStart() { }
-        protected virtual void OnRestart() { }
         protected virtual void OnResume() { }
-        protected virtual void OnPause() { }
-        protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
@@ -103,11 +84,7 @@ namespace Android.App
         public virtual void OnUserInteraction() { }
 
         internal void PerformCreate(Bundle state) => OnCreate(state);
-        internal void PerformStart() => OnStart();
-        internal void PerformRestart() => OnRestart();
         internal void PerformResume() => OnResume();
-        internal void PerformPause() => OnPause();
-        internal void PerformStop() => OnStop();
         internal void PerformDestroy() => OnDestroy();
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }
@@ -126,7 +103,6 @@ namespace Android.App
         public Dialog(Context context) { Context = context; }
 
         public Context Context { get; }
-        public bool IsShowing { get; internal set; }
         internal string TitleText { get; set; }
         internal string MessageText { get; set; }
         internal View ContentView { get; set; }
@@ -135,11 +111,8 @@ namespace Android.App
         internal IList<string> Items { get; set; }
         internal EventHandler<DialogClickEventArgs> ItemHandler { get; set; }
 
-        public virtual void SetTitle(string title) => TitleText = title;
+        public void SetTitle(string title) => TitleText = title;
         public void SetCancelable(bool flag) => Cancelable = flag;
-        public void SetContentView(int layoutResID) => ContentView = LayoutInflater.From(Context).Inflate(layoutResID, null);
-        public void SetContentView(View view) => ContentView = view;
-        public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
 
         public void Show() => Context.HostDevice.ShowDialog(this);
         public void Dismiss() => Context.HostDevice.DismissDialog(this);
@@ -171,7 +144,6 @@ namespace Android.App
         public AlertDialog(Context context) : base(context) { }
 
         public void SetMessage(string message) => MessageText = message;
-        public void SetView(View view) => ContentView = view;
         public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonPositive, text, handler);
         public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonNegative, text, handler);
         public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(ButtonNeutral, text, handler);
@@ -188,16 +160,13 @@ namespace Android.App
             public Builder SetCancelable(bool cancelable) { dialog.Cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(ButtonPositive, text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(ButtonNegative, text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(ButtonNeutral, text, handler); return this; }
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { dialog.Items = items; dialog.ItemHandler = handler; return this; }
 
             /// <summary>A dialog with what was set so far; later changes to the builder do not reach it.</summary>
             public AlertDialog Create()
             {
                 var created = new AlertDialog(dialog.Context)
                 {
-                    TitleText = dialog.TitleText, MessageText = dialog.MessageText, ContentView = dialog.ContentView,
-                    Cancelable = dialog.Cancelable, Items = dialog.Items, ItemHandler = dialog.ItemHandler,
+                    TitleText = dialog.TitleText, MessageText = dialog.MessageText, ContentView = dialog.ContentView, Cancelable = dialog.Cancelable,
                 };
                 created.Buttons.AddRange(dialog.Buttons);
                 return created;
@@ -212,7 +181,7 @@ namespace Android.App
         }
     }
 
-    public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
+    public enum ProgressDialogStyle { Spinner = 0 }
 
     public class ProgressDialog : AlertDialog
     {
@@ -231,10 +200,6 @@ namespace Android.Support.V7.App
 
 namespace Android.Support.V4.App
 {
-    public static class ActivityCompat
-    {
-        /// <summary>Asks the device's user, who grants what is asked; the answer reaches activity.OnRequestPermissionsResult.</summary>
-        public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
-            => activity.RequestPermissions(permissions, requestCode);
-    }
+    /// <summary>Here so the app's using directive resolves; the app calls none of it.</summary>
+    public static class ActivityCompat { }
 }

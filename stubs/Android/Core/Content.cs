@@ -24,7 +24,7 @@ namespace Android.Content
         public AssetManager Assets => HostDevice.Assets;
         public ApplicationInfo ApplicationInfo => HostDevice.ApplicationInfo;
 
-        public virtual Java.Lang.Object GetSystemService(string name) => name == LayoutInflaterService ? LayoutInflater.From(this) : null;
+        public Java.Lang.Object GetSystemService(string name) => name == LayoutInflaterService ? LayoutInflater.From(this) : null;
 
         public virtual void StartActivity(Intent intent) => HostDevice.StartActivity(null, intent, -1);
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
@@ -36,19 +36,14 @@ namespace Android.Content
     }
 
     [Flags]
-    public enum ActivityFlags
-    {
-        ReorderToFront = 0x00020000, ClearTask = 0x00008000, ClearTop = 0x04000000,
-        NewTask = 0x10000000, SingleTop = 0x20000000, NoHistory = 0x40000000,
-    }
+    public enum ActivityFlags { ReorderToFront = 0x00020000, ClearTop = 0x04000000, SingleTop = 0x20000000 }
 
     public class Intent : Java.Lang.Object
     {
-        readonly Dictionary<string, object> extras = new Dictionary<string, object>();
+        readonly Dictionary<string, IParcelable> extras = new Dictionary<string, IParcelable>();
 
         public Intent() { }
         public Intent(string action) { Action = action; }
-        public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
         public Intent(Context packageContext, Type type) { Component = type; }
 
         public string Action { get; set; }
@@ -59,15 +54,7 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 
-        public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
-        public Intent PutExtra(string name, int value) { extras[name] = value; return this; }
-        public Intent PutExtra(string name, bool value) { extras[name] = value; return this; }
         public Intent PutExtra(string name, IParcelable value) { extras[name] = value; return this; }
-
-        public bool HasExtra(string name) => extras.ContainsKey(name);
-        public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
-        public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
-        public bool GetBooleanExtra(string name, bool defaultValue) => extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
         public Java.Lang.Object GetParcelableExtra(string name) => extras.TryGetValue(name, out var v) ? v as Java.Lang.Object : null;
 
         public override string ToString() => $"Intent {{ act={Action} cmp={Component?.FullName} dat={Data} flg={Flags} }}";
@@ -139,10 +126,10 @@ namespace Android.Content.PM
 {
     public enum Permission { Granted = 0, Denied = -1 }
 
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Behind = 3, Sensor = 4, Nosensor = 5 }
+    public enum ScreenOrientation { Portrait = 1 }
 
     [Flags]
-    public enum ConfigChanges { Keyboard = 0x10, KeyboardHidden = 0x20, Orientation = 0x80, ScreenSize = 0x400 }
+    public enum ConfigChanges { Orientation = 0x80 }
 
     [Flags]
     public enum PackageInfoFlags { MatchDefaultOnly = 0x10000 }
@@ -150,19 +137,10 @@ namespace Android.Content.PM
     public class ApplicationInfo : Java.Lang.Object
     {
         public int Theme { get; set; }
-        public string PackageName { get; set; }
     }
 
-    public class ActivityInfo : Java.Lang.Object
-    {
-        public string Name { get; set; }
-        public string PackageName { get; set; }
-    }
-
-    public class ResolveInfo : Java.Lang.Object
-    {
-        public ActivityInfo ActivityInfo { get; set; }
-    }
+    /// <summary>An activity that answers an intent; the app only counts them.</summary>
+    public class ResolveInfo : Java.Lang.Object { }
 
     public class PackageManager : Java.Lang.Object
     {
@@ -171,12 +149,7 @@ namespace Android.Content.PM
 
         /// <summary>The activities that would answer the intent: the device's camera, or the app's activity it names.</summary>
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
-        {
-            var list = new List<ResolveInfo>();
-            var name = device.Resolve(intent);
-            if (name != null) list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = name.Value.Name, PackageName = name.Value.Package } });
-            return list;
-        }
+            => device.Resolves(intent) ? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
     }
 }
 
@@ -196,9 +169,6 @@ namespace Android.Content.Res
 
 namespace Android.Support.V4.Content
 {
-    public static class ContextCompat
-    {
-        public static Permission CheckSelfPermission(Android.Content.Context context, string permission)
-            => Plugin.Permissions.DevicePermissions.AllGranted(new[] { permission }) ? Permission.Granted : Permission.Denied;
-    }
+    /// <summary>Here so the app's using directive resolves; the app calls none of it.</summary>
+    public static class ContextCompat { }
 }

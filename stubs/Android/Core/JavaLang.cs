@@ -1,7 +1,6 @@
 // Stand-in for Android's Java.Lang (Object) and Android.Runtime (JavaList<T>, GeneratedEnumAttribute, ResourceIdManager)
 // namespaces: plain .NET objects, with the value conversions Xamarin offers between .NET values and Java objects.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace Java.Lang
@@ -21,19 +20,12 @@ namespace Java.Lang
         public override bool Equals(object obj) => Value != null && obj is Object o ? Equals(Value, o.Value) : base.Equals(obj);
         public override int GetHashCode() => Value?.GetHashCode() ?? base.GetHashCode();
 
-        public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
-        protected virtual void Dispose(bool disposing) { }
+        /// <summary>Xamarin frees the Java peer here; these objects have none.</summary>
+        public void Dispose() { }
 
         public static implicit operator Object(int value) => new Object(value);
         public static implicit operator Object(long value) => new Object(value);
-        public static implicit operator Object(bool value) => new Object(value);
-        public static implicit operator Object(double value) => new Object(value);
-        public static implicit operator Object(string value) => value == null ? null : new Object(value);
         public static explicit operator int(Object o) => Convert.ToInt32(o.Value);
-        public static explicit operator long(Object o) => Convert.ToInt64(o.Value);
-        public static explicit operator bool(Object o) => Convert.ToBoolean(o.Value);
-        public static explicit operator double(Object o) => Convert.ToDouble(o.Value);
-        public static explicit operator string(Object o) => o?.ToString();
     }
 }
 
@@ -50,20 +42,15 @@ namespace Android.Runtime
     }
 
     /// <summary>A list shared with Java code; here a plain list.</summary>
-    public class JavaList<T> : Java.Lang.Object, IEnumerable<T>
+    public class JavaList<T> : Java.Lang.Object
     {
         readonly List<T> items = new List<T>();
 
-        public JavaList() { }
-        public JavaList(IEnumerable<T> items) { this.items.AddRange(items); }
-
-        public T this[int index] { get => items[index]; set => items[index] = value; }
+        public T this[int index] => items[index];
         public int Count => items.Count;
         public int Size() => items.Count;
         public Java.Lang.Object Get(int location) => Java.Lang.Object.Wrap(items[location]);
         public void Add(T item) => items.Add(item);
         public bool Remove(T item) => items.Remove(item);
-        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 }

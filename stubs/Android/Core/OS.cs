@@ -1,6 +1,6 @@
-// Stand-in for Android's Android.OS (Bundle, Build, Environment, IParcelable), Android.Net.Uri,
-// Android.Provider.MediaStore, Android.Text.InputTypes, Android.Util.Log, and the few types the app's using
-// directives name in Android.Database, Android.Locations and Android.Hardware.
+// Stand-in for Android's Android.OS (Bundle, Build, Environment, IParcelable), Android.Net.Uri and
+// Android.Provider.MediaStore, with one type each in Android.Text, Android.Util, Android.Database,
+// Android.Locations and Android.Hardware, namespaces the app names in using directives but calls nothing of.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -48,7 +48,6 @@ namespace Android.Net
         Uri(string text) { this.text = text; }
 
         public static Uri Parse(string uriString) => new Uri(uriString);
-        public static Uri FromFile(Java.IO.File file) => new Uri(new System.Uri(System.IO.Path.GetFullPath(file.AbsolutePath)).AbsoluteUri);
 
         public override string ToString() => text;
         public override bool Equals(object obj) => obj is Uri other && other.text == text;
@@ -76,43 +75,22 @@ namespace Android.Provider
 
 namespace Android.Text
 {
-    [Flags]
-    public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, TextVariationEmailAddress = 0x20, TextVariationPassword = 0x80 }
+    public enum InputTypes { ClassText = 1 }
 }
 
 namespace Android.Util
 {
-    /// <summary>The device log: standard error.</summary>
-    public static class Log
-    {
-        public static int Debug(string tag, string msg) => Write("D", tag, msg);
-        public static int Info(string tag, string msg) => Write("I", tag, msg);
-        public static int Error(string tag, string msg) => Write("E", tag, msg);
-
-        static int Write(string level, string tag, string msg)
-        {
-            Console.Error.WriteLine($"{level}/{tag}: {msg}");
-            return msg?.Length ?? 0;
-        }
-    }
+    public static class Log { }
 }
 
 namespace Android.Database
 {
-    /// <summary>Rows a content query returns.</summary>
-    public interface ICursor : IDisposable
-    {
-        int Count { get; }
-    }
+    public interface ICursor { }
 }
 
 namespace Android.Locations
 {
-    public static class LocationManager
-    {
-        public const string GpsProvider = "gps";
-        public const string NetworkProvider = "network";
-    }
+    public static class LocationManager { }
 }
 
 namespace Android.Hardware

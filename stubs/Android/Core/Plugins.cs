@@ -27,19 +27,17 @@ namespace Xamarin.Controls
         public Color SignatureLineColor { get; set; } = Color.Black;
         public bool IsBlank => strokes.Count == 0;
 
-        public void Clear() => strokes.Clear();
-
         /// <summary>One stroke the user draws, in the pad's pixels.</summary>
         internal void AddStroke(IEnumerable<(float X, float Y)> points) => strokes.Add(points.Select(p => new SKPoint(p.X, p.Y)).ToArray());
 
         /// <summary>
-        /// The signature drawn in strokeColor on fillColor, at the pad's size; cropped to the strokes (null when
-        /// there are none) when shouldCrop. keepAspectRatio matters only when scaling, which this overload never does.
+        /// The signature drawn in strokeColor on fillColor, at the pad's size. The app asks for it uncropped only;
+        /// keepAspectRatio matters only when scaling, which this overload never does.
         /// </summary>
-        public Bitmap GetImage(Color strokeColor, Color fillColor, bool shouldCrop = true, bool keepAspectRatio = true)
+        public Bitmap GetImage(Color strokeColor, Color fillColor, bool shouldCrop, bool keepAspectRatio)
         {
-            int width = Math.Max(1, Width), height = Math.Max(1, Height);
-            var full = new SKBitmap(width, height);
+            if (shouldCrop) throw new NotSupportedException("Only the uncropped signature is drawn.");
+            var full = new SKBitmap(Math.Max(1, Width), Math.Max(1, Height));
             using (var canvas = new SKCanvas(full))
             using (var paint = new SKPaint { Color = strokeColor.ToSK(), StrokeWidth = StrokeWidth, IsAntialias = true, Style = SKPaintStyle.Stroke, StrokeCap = SKStrokeCap.Round, StrokeJoin = SKStrokeJoin.Round })
             {
@@ -52,19 +50,7 @@ namespace Xamarin.Controls
                     canvas.DrawPath(path, paint);
                 }
             }
-            if (!shouldCrop) return new Bitmap(full);
-            if (IsBlank) { full.Dispose(); return null; }
-            var pad = StrokeWidth / 2 + 1;
-            var all = strokes.SelectMany(s => s).ToList();
-            var bounds = SKRectI.Round(new SKRect(all.Min(p => p.X) - pad, all.Min(p => p.Y) - pad, all.Max(p => p.X) + pad, all.Max(p => p.Y) + pad));
-            bounds.Intersect(new SKRectI(0, 0, width, height));
-            if (bounds.IsEmpty) { full.Dispose(); return null; }
-            var cropped = new SKBitmap(bounds.Width, bounds.Height);
-            full.ExtractSubset(cropped, bounds);
-            var copy = cropped.Copy();
-            cropped.Dispose();
-            full.Dispose();
-            return new Bitmap(copy);
+            return new Bitmap(full);
         }
 
         internal override IEnumerable<string> Describe()

@@ -12,7 +12,7 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum GravityFlags { NoGravity = 0, CenterHorizontal = 1, Left = 3, Right = 5, CenterVertical = 16, Center = 17, Top = 48, Bottom = 80 }
+    public enum GravityFlags { Center = 17 }
 
     public class View : Java.Lang.Object
     {
@@ -24,8 +24,7 @@ namespace Android.Views
         public int Id { get; set; } = -1;
         public ViewGroup Parent { get; internal set; }
         public ViewStates Visibility { get; set; }
-        public virtual bool Enabled { get; set; } = true;
-        public Java.Lang.Object Tag { get; set; }
+        public bool Enabled { get; set; } = true;
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public event EventHandler Click;
 
@@ -50,7 +49,7 @@ namespace Android.Views
         public Java.Lang.Object GetTag(int key) => keyedTags.TryGetValue(key, out var tag) ? tag : null;
 
         public void SetBackgroundResource(int resid) { BackgroundResource = resid; BackgroundColor = null; }
-        public virtual void SetBackgroundColor(Color color) { BackgroundColor = color; BackgroundResource = 0; }
+        public void SetBackgroundColor(Color color) { BackgroundColor = color; BackgroundResource = 0; }
 
         /// <summary>Raises Click as a touch does; false when nobody listens.</summary>
         public virtual bool PerformClick()
@@ -81,8 +80,6 @@ namespace Android.Views
             if (Visibility != ViewStates.Visible) yield return Visibility.ToString().ToLowerInvariant();
             if (BackgroundResource != 0) yield return "background=" + Device.ResourceName("drawable", BackgroundResource);
         }
-
-        public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
     }
 
     public class ViewGroup : View
@@ -133,7 +130,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height) { Width = width; Height = height; }

@@ -36,14 +36,6 @@ namespace Android.Widget
     public class EditText : TextView
     {
         public EditText(Context context) : base(context) { }
-
-        public Android.Text.InputTypes InputType { get; set; } = Android.Text.InputTypes.ClassText;
-
-        internal override IEnumerable<string> Describe()
-        {
-            if ((InputType & Android.Text.InputTypes.TextVariationPassword) != 0) yield return "password";
-            foreach (var s in base.Describe()) yield return s;
-        }
     }
 
     public class Button : TextView
@@ -53,29 +45,14 @@ namespace Android.Widget
 
     public class CompoundButton : Button
     {
-        bool isChecked;
-
         public CompoundButton(Context context) : base(context) { }
 
-        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
-        public bool Checked
-        {
-            get => isChecked;
-            set
-            {
-                if (isChecked == value) return;
-                isChecked = value;
-                OnCheckedChanged();
-                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
-            }
-        }
+        public bool Checked { get; set; }
 
         /// <summary>The check mark drawable, tinted by the app.</summary>
         public Drawable ButtonDrawable { get; } = new Drawable();
 
         public virtual void Toggle() => Checked = !Checked;
-        internal virtual void OnCheckedChanged() { }
 
         /// <summary>A touch toggles the button first, then raises Click, as Android does.</summary>
         public override bool PerformClick()
@@ -89,17 +66,6 @@ namespace Android.Widget
             if (Checked) yield return "checked";
             foreach (var s in base.Describe()) yield return s;
         }
-
-        public class CheckedChangeEventArgs : EventArgs
-        {
-            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
-            public bool IsChecked { get; }
-        }
-    }
-
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context) { }
     }
 
     public class RadioButton : CompoundButton
@@ -107,13 +73,7 @@ namespace Android.Widget
         public RadioButton(Context context) : base(context) { }
 
         /// <summary>A radio button is only checked by a touch, never unchecked.</summary>
-        public override void Toggle() { if (!Checked) Checked = true; }
-
-        internal override void OnCheckedChanged()
-        {
-            if (Checked && Parent is RadioGroup group)
-                foreach (var other in group.Children.OfType<RadioButton>().Where(r => r != this)) other.Checked = false;
-        }
+        public override void Toggle() => Checked = true;
     }
 
     public class ImageView : View
@@ -122,11 +82,9 @@ namespace Android.Widget
 
         internal int ImageResource { get; private set; }
         internal Bitmap Bitmap { get; private set; }
-        internal Drawable Drawable { get; private set; }
 
-        public void SetImageResource(int resId) { ImageResource = resId; Bitmap = null; Drawable = null; }
-        public void SetImageBitmap(Bitmap bm) { Bitmap = bm; ImageResource = 0; Drawable = null; }
-        public void SetImageDrawable(Drawable drawable) { Drawable = drawable; Bitmap = null; ImageResource = 0; }
+        public void SetImageResource(int resId) { ImageResource = resId; Bitmap = null; }
+        public void SetImageBitmap(Bitmap bm) { Bitmap = bm; ImageResource = 0; }
 
         internal override int WrapSize(bool width) => Bitmap == null ? 0 : width ? Bitmap.Width : Bitmap.Height;
 
@@ -134,15 +92,9 @@ namespace Android.Widget
         {
             if (Bitmap != null) yield return $"image={Bitmap.Width}x{Bitmap.Height}";
             else if (ImageResource != 0) yield return "image=" + Device.ResourceName("drawable", ImageResource);
-            else if (Drawable != null) yield return "image=drawable";
             else yield return "no image";
             foreach (var s in base.Describe()) yield return s;
         }
-    }
-
-    public class ImageButton : ImageView
-    {
-        public ImageButton(Context context) : base(context) { }
     }
 
     public class LinearLayout : ViewGroup
@@ -153,11 +105,6 @@ namespace Android.Widget
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
     }
 
-    public class RadioGroup : LinearLayout
-    {
-        public RadioGroup(Context context) : base(context) { }
-    }
-
     public class RelativeLayout : ViewGroup
     {
         public RelativeLayout(Context context) : base(context) { }
@@ -166,11 +113,6 @@ namespace Android.Widget
     public class FrameLayout : ViewGroup
     {
         public FrameLayout(Context context) : base(context) { }
-    }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
     }
 
     /// <summary>A view whose children come from an adapter; the device lays them out after changes, as Android does.</summary>
@@ -237,7 +179,6 @@ namespace Android.Widget
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
         public int SelectedItemPosition => selected;
-        public Java.Lang.Object SelectedItem => selected < 0 ? null : GetItemAtPosition(selected);
 
         public void SetSelection(int position)
         {
@@ -356,8 +297,6 @@ namespace Android.Widget
             resource = dropDownResource = textViewResourceId;
             this.objects = objects.ToList();
         }
-
-        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : this(context, textViewResourceId, (IList<T>)objects) { }
 
         public void SetDropDownViewResource(int resource) => dropDownResource = resource;
 

@@ -32,13 +32,11 @@ namespace Xamarin.Essentials
         public Location(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public DateTimeOffset Timestamp { get; set; }
     }
 
     public class Placemark
     {
         public Location Location { get; set; }
-        public string CountryCode { get; set; }
         public string CountryName { get; set; }
         public string AdminArea { get; set; }
         public string SubAdminArea { get; set; }
@@ -46,14 +44,6 @@ namespace Xamarin.Essentials
         public string SubLocality { get; set; }
         public string Thoroughfare { get; set; }
         public string SubThoroughfare { get; set; }
-        public string PostalCode { get; set; }
-
-        internal Placemark Copy()
-        {
-            var copy = (Placemark)MemberwiseClone();
-            copy.Location = new Location(Location.Latitude, Location.Longitude);
-            return copy;
-        }
     }
 
     public static class Geolocation
@@ -68,7 +58,7 @@ namespace Xamarin.Essentials
             if (!DevicePermissions.AllGranted(LocationPermissions))
                 throw new PermissionException("LocationWhenInUse permission was not granted: Denied");
             var fix = Device.Current?.Location;
-            return fix == null ? null : new Location(fix.Value.Latitude, fix.Value.Longitude) { Timestamp = DateTimeOffset.UtcNow };
+            return fix == null ? null : new Location(fix.Value.Latitude, fix.Value.Longitude);
         }
     }
 
@@ -80,7 +70,7 @@ namespace Xamarin.Essentials
             if (latitude < -90 || latitude > 90) throw new ArgumentOutOfRangeException(nameof(latitude));
             if (longitude < -180 || longitude > 180) throw new ArgumentOutOfRangeException(nameof(longitude));
             var nearest = Places.All.OrderBy(p => Distance(latitude, longitude, p.Location.Latitude, p.Location.Longitude)).First();
-            return Task.FromResult<IEnumerable<Placemark>>(new[] { nearest.Copy() });
+            return Task.FromResult<IEnumerable<Placemark>>(new[] { nearest });
         }
 
         static double Distance(double lat1, double lon1, double lat2, double lon2)
@@ -92,14 +82,14 @@ namespace Xamarin.Essentials
         }
     }
 
+    /// <summary>Caught by the app; the stand-in's geolocation and geocoding always work.</summary>
     public class FeatureNotSupportedException : NotSupportedException
     {
-        public FeatureNotSupportedException(string message) : base(message) { }
     }
 
+    /// <summary>Caught by the app; the stand-in's location is always enabled.</summary>
     public class FeatureNotEnabledException : InvalidOperationException
     {
-        public FeatureNotEnabledException(string message) : base(message) { }
     }
 
     public class PermissionException : UnauthorizedAccessException

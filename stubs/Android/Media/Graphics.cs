@@ -20,19 +20,12 @@ namespace Android.Graphics
             Height = bitmap.Height;
         }
 
-        /// <summary>The pixels, or null once recycled.</summary>
-        internal SKBitmap SKBitmap => bitmap;
-
         public int Width { get; }
         public int Height { get; }
-        public bool IsRecycled => bitmap == null;
 
         public sealed class Config
         {
-            public static readonly Config Argb8888 = new Config(SKImageInfo.PlatformColorType);
-            public static readonly Config Rgb565 = new Config(SKColorType.Rgb565);
-            internal SKColorType ColorType { get; }
-            Config(SKColorType colorType) { ColorType = colorType; }
+            public static readonly Config Rgb565 = new Config();
         }
 
         public sealed class CompressFormat
@@ -133,7 +126,8 @@ namespace Android.Graphics
             public bool InJustDecodeBounds { get; set; }
             /// <summary>Values below 1 count as 1; others are rounded down to a power of two.</summary>
             public int InSampleSize { get; set; }
-            public Bitmap.Config InPreferredConfig { get; set; } = Bitmap.Config.Argb8888;
+            /// <summary>Null: ARGB_8888.</summary>
+            public Bitmap.Config InPreferredConfig { get; set; }
             public bool InDither { get; set; }
             public bool InPurgeable { get; set; }
             public bool InInputShareable { get; set; }
@@ -171,11 +165,9 @@ namespace Android.Graphics
             }
         }
 
-        /// <summary>Reads the stream from its position to its end. Images here have no nine-patch padding,
-        /// so outPadding gets -1 on every side, as Android reports it.</summary>
+        /// <summary>Reads the stream from its position to its end. Images here have no nine-patch padding.</summary>
         public static Bitmap DecodeStream(Stream @is, Rect outPadding, Options opts)
         {
-            if (outPadding != null) outPadding.Left = outPadding.Top = outPadding.Right = outPadding.Bottom = -1;
             if (@is == null) return null;
             var buffer = new MemoryStream();
             @is.CopyTo(buffer);
@@ -208,12 +200,6 @@ namespace Android.Graphics
         readonly int argb;
 
         public Color(int argb) { this.argb = argb; }
-        public Color(int r, int g, int b, int a = 255) { argb = (a & 255) << 24 | (r & 255) << 16 | (g & 255) << 8 | (b & 255); }
-
-        public byte A => (byte)(argb >> 24);
-        public byte R => (byte)(argb >> 16);
-        public byte G => (byte)(argb >> 8);
-        public byte B => (byte)argb;
 
         public static Color Black => new Color(unchecked((int)0xFF000000));
         public static Color White => new Color(unchecked((int)0xFFFFFFFF));
@@ -221,24 +207,18 @@ namespace Android.Graphics
         /// <summary>"#RRGGBB" or "#AARRGGBB".</summary>
         public static Color ParseColor(string colorString)
         {
-            if (colorString != null && colorString.Length is 7 or 9 && colorString[0] == '#' &&
-                uint.TryParse(colorString.AsSpan(1), System.Globalization.NumberStyles.AllowHexSpecifier, null, out var value))
-                return new Color(unchecked((int)(colorString.Length == 7 ? value | 0xFF000000 : value)));
+            if (colorString?.Length is 7 or 9 && colorString[0] == '#' && SKColor.TryParse(colorString, out var color))
+                return new Color(unchecked((int)(uint)color));
             throw new ArgumentException("Unknown color");
         }
 
-        public int ToArgb() => argb;
         public static implicit operator int(Color color) => color.argb;
         internal SKColor ToSK() => new SKColor(unchecked((uint)argb));
-        public override string ToString() => "#" + argb.ToString("X8");
     }
 
-    /// <summary>An integer rectangle (right and bottom exclusive).</summary>
+    /// <summary>Named by the app only as DecodeStream's outPadding, which it passes as null.</summary>
     public class Rect
     {
-        public int Left, Top, Right, Bottom;
-        public Rect() { }
-        public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
     }
 
     /// <summary>Named by the app only in a `using static` directive; nothing of it is called.</summary>

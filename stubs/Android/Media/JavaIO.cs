@@ -57,7 +57,5 @@ namespace Java.IO
         /// <summary>Milliseconds since 1970-01-01 UTC of the last write, or 0 when it does not exist.</summary>
         public long LastModified() =>
             Exists() ? new DateTimeOffset(System.IO.File.GetLastWriteTimeUtc(Path)).ToUnixTimeMilliseconds() : 0;
-
-        public override string ToString() => Path;
     }
 }

@@ -13,25 +13,19 @@ using AndroidPermission = Android.Content.PM.Permission;
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Unknown, Camera, Location, Photos, Storage }
+    public enum Permission { Camera, Location, Photos, Storage }
 
-    public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
-
-    public interface IPermissions
-    {
-        Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission);
-        Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions);
-    }
+    public enum PermissionStatus { Denied, Granted }
 }
 
 namespace Plugin.Permissions
 {
     public static class CrossPermissions
     {
-        public static IPermissions Current => PermissionsImplementation.Current;
+        public static PermissionsImplementation Current => PermissionsImplementation.Current;
     }
 
-    public class PermissionsImplementation : IPermissions
+    public class PermissionsImplementation
     {
         const int RequestCode = 25;
 
@@ -57,8 +51,7 @@ namespace Plugin.Permissions
             Permission.Camera => new[] { "android.permission.CAMERA" },
             Permission.Location => new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" },
             Permission.Photos => new[] { "android.permission.READ_EXTERNAL_STORAGE" },
-            Permission.Storage => new[] { "android.permission.READ_EXTERNAL_STORAGE", "android.permission.WRITE_EXTERNAL_STORAGE" },
-            _ => new string[0],
+            _ => new[] { "android.permission.READ_EXTERNAL_STORAGE", "android.permission.WRITE_EXTERNAL_STORAGE" }, // Storage
         };
     }
 
@@ -116,11 +109,7 @@ namespace Plugin.CurrentActivity
 
         /// <summary>After Init the plug-in follows the activity lifecycle: this is the device's current activity
         /// (the top of its back stack), else the activity last given.</summary>
-        public Activity Activity
-        {
-            get => Device.Current?.CurrentActivity ?? activity;
-            set => activity = value;
-        }
+        public Activity Activity => Device.Current?.CurrentActivity ?? activity;
 
         public void Init(Activity activity, Bundle bundle) => this.activity = activity;
     }

@@ -34,7 +34,7 @@ namespace Microsoft.ProjectOxford.Face.Contract
     {
     }
 
-    /// <summary>Attributes of a face; only those asked for are set.</summary>
+    /// <summary>Attributes of a face: the stand-in sees no glasses and no accessories and leaves the rest unset.</summary>
     public class FaceAttributes
     {
         public double Age { get; set; }
@@ -59,34 +59,25 @@ namespace Microsoft.ProjectOxford.Face.Contract
         public Guid PersonId { get; set; }
     }
 
-    public class AddPersistedFaceResult
-    {
-        public Guid PersistedFaceId { get; set; }
-    }
-
     public class Person
     {
         public Guid PersonId { get; set; }
         public string Name { get; set; }
-        public Guid[] PersistedFaceIds { get; set; }
     }
 
     /// <summary>The candidates of one face, best first.</summary>
     public class IdentifyResult
     {
-        public Guid FaceId { get; set; }
         public Candidate[] Candidates { get; set; }
     }
 
     public class Candidate
     {
         public Guid PersonId { get; set; }
-        public double Confidence { get; set; }
     }
 
     public class VerifyResult
     {
         public bool IsIdentical { get; set; }
-        public double Confidence { get; set; }
     }
 }

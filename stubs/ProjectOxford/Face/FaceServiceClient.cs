@@ -17,10 +17,9 @@ namespace Microsoft.ProjectOxford.Face
     {
         const int MaxBitsApart = 10;
 
-        class PersonEntry { public string Name; public Dictionary<Guid, ulong> Faces = new Dictionary<Guid, ulong>(); }
+        class PersonEntry { public string Name; public List<ulong> Faces = new List<ulong>(); }
         class PersonGroup
         {
-            public string Name;
             public Dictionary<Guid, PersonEntry> Persons = new Dictionary<Guid, PersonEntry>();
             /// <summary>Faces as of the last training; identify sees only these.</summary>
             public List<(Guid PersonId, ulong Hash)> Trained;
@@ -55,13 +54,7 @@ namespace Microsoft.ProjectOxford.Face
                 lock (Gate) DetectedFaces[face.FaceId] = AverageHash(bitmap, rectangle);
             }
             if (returnFaceAttributes != null)
-            {
-                face.FaceAttributes = new FaceAttributes
-                {
-                    Glasses = Contract.Glasses.NoGlasses,
-                    Accessories = returnFaceAttributes.Contains(FaceAttributeType.Accessories) ? new Accessory[0] : null
-                };
-            }
+                face.FaceAttributes = new FaceAttributes { Glasses = Contract.Glasses.NoGlasses, Accessories = new Accessory[0] };
             return new[] { face };
         }
 
@@ -92,8 +85,7 @@ namespace Microsoft.ProjectOxford.Face
             }
         }
 
-        static double Confidence(ulong a, ulong b) => 1.0 - BitOperations.PopCount(a ^ b) / 64.0;
-        static bool Same(ulong a, ulong b) => BitOperations.PopCount(a ^ b) <= MaxBitsApart;
+        static int BitsApart(ulong a, ulong b) => BitOperations.PopCount(a ^ b);
 
         static Exception Fail(string code, string message) => new InvalidOperationException(code + ": " + message);
 
@@ -113,7 +105,7 @@ namespace Microsoft.ProjectOxford.Face
         public Task<VerifyResult> VerifyAsync(Guid faceId1, Guid faceId2)
         {
             ulong a = HashOf(faceId1), b = HashOf(faceId2);
-            return Task.FromResult(new VerifyResult { IsIdentical = Same(a, b), Confidence = Confidence(a, b) });
+            return Task.FromResult(new VerifyResult { IsIdentical = BitsApart(a, b) <= MaxBitsApart });
         }
 
         public Task CreatePersonGroupAsync(string personGroupId, string name)
@@ -122,7 +114,7 @@ namespace Microsoft.ProjectOxford.Face
             lock (Gate)
             {
                 if (Groups.ContainsKey(personGroupId)) throw Fail("PersonGroupExists", "Person group already exists.");
-                Groups[personGroupId] = new PersonGroup { Name = name };
+                Groups[personGroupId] = new PersonGroup();
             }
             return Task.CompletedTask;
         }
@@ -134,14 +126,12 @@ namespace Microsoft.ProjectOxford.Face
             return Task.FromResult(new CreatePersonResult { PersonId = id });
         }
 
-        public async Task<AddPersistedFaceResult> AddPersonFaceAsync(string personGroupId, Guid personId, Stream imageStream)
+        public async Task AddPersonFaceAsync(string personGroupId, Guid personId, Stream imageStream)
         {
             lock (Gate) PersonOf(GroupOf(personGroupId), personId);
             var faces = await DetectAsync(imageStream);
             if (faces.Length != 1) throw Fail("InvalidImage", "There is no face detected in the image.");
-            var persistedId = Guid.NewGuid();
-            lock (Gate) PersonOf(GroupOf(personGroupId), personId).Faces[persistedId] = DetectedFaces[faces[0].FaceId];
-            return new AddPersistedFaceResult { PersistedFaceId = persistedId };
+            lock (Gate) PersonOf(GroupOf(personGroupId), personId).Faces.Add(DetectedFaces[faces[0].FaceId]);
         }
 
         public Task TrainPersonGroupAsync(string personGroupId)
@@ -149,7 +139,7 @@ namespace Microsoft.ProjectOxford.Face
             lock (Gate)
             {
                 var group = GroupOf(personGroupId);
-                group.Trained = group.Persons.SelectMany(p => p.Value.Faces.Values.Select(h => (p.Key, h))).ToList();
+                group.Trained = group.Persons.SelectMany(p => p.Value.Faces.Select(h => (p.Key, h))).ToList();
             }
             return Task.CompletedTask;
         }
@@ -157,17 +147,15 @@ namespace Microsoft.ProjectOxford.Face
         public Task<IdentifyResult[]> IdentifyAsync(string personGroupId, Guid[] faceIds, int maxNumOfCandidatesReturned = 1)
         {
             if (faceIds == null || faceIds.Length == 0) throw Fail("BadArgument", "Face ID list is empty.");
-            if (maxNumOfCandidatesReturned < 1) throw Fail("BadArgument", "maxNumOfCandidatesReturned is out of range.");
             List<(Guid PersonId, ulong Hash)> trained;
             lock (Gate) trained = GroupOf(personGroupId).Trained ?? throw Fail("PersonGroupNotTrained", "Person group not trained.");
             var results = faceIds.Select(id =>
             {
                 ulong hash = HashOf(id);
-                var candidates = trained.Where(t => Same(t.Hash, hash))
-                    .GroupBy(t => t.PersonId, t => Confidence(t.Hash, hash))
-                    .Select(g => new Candidate { PersonId = g.Key, Confidence = g.Max() })
-                    .OrderByDescending(c => c.Confidence).Take(maxNumOfCandidatesReturned).ToArray();
-                return new IdentifyResult { FaceId = id, Candidates = candidates };
+                var candidates = trained.GroupBy(t => t.PersonId, t => BitsApart(t.Hash, hash))
+                    .Where(g => g.Min() <= MaxBitsApart).OrderBy(g => g.Min()).Take(maxNumOfCandidatesReturned)
+                    .Select(g => new Candidate { PersonId = g.Key }).ToArray();
+                return new IdentifyResult { Candidates = candidates };
             }).ToArray();
             return Task.FromResult(results);
         }
@@ -177,7 +165,7 @@ namespace Microsoft.ProjectOxford.Face
             lock (Gate)
             {
                 var person = PersonOf(GroupOf(personGroupId), personId);
-                return Task.FromResult(new Person { PersonId = personId, Name = person.Name, PersistedFaceIds = person.Faces.Keys.ToArray() });
+                return Task.FromResult(new Person { PersonId = personId, Name = person.Name });
             }
         }
     }

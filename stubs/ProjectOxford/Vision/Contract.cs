@@ -7,7 +7,6 @@ namespace Microsoft.ProjectOxford.Vision
     /// <summary>The error the service reported.</summary>
     public class ClientError
     {
-        public string Code { get; set; }
         public string Message { get; set; }
     }
 
@@ -16,9 +15,9 @@ namespace Microsoft.ProjectOxford.Vision
     {
         public ClientError Error { get; }
 
-        public ClientException(string code, string message) : base(message)
+        public ClientException(string message) : base(message)
         {
-            Error = new ClientError { Code = code, Message = message };
+            Error = new ClientError { Message = message };
         }
     }
 }

@@ -19,24 +19,18 @@ namespace Microsoft.ProjectOxford.Vision
         {
         }
 
-        public async Task<OcrResults> RecognizeTextAsync(Stream imageStream, string languageCode = "unk", bool detectOrientation = true)
+        public async Task<OcrResults> RecognizeTextAsync(Stream imageStream)
         {
             if (imageStream == null) throw new ArgumentNullException(nameof(imageStream));
-            if (languageCode != "unk" && languageCode != "en")
-                throw new ClientException("NotSupportedLanguage", $"Language '{languageCode}' is not supported.");
             string file = Path.GetTempFileName();
             try
             {
                 using (var output = File.Create(file)) await imageStream.CopyToAsync(output);
-                if (new FileInfo(file).Length == 0) throw new ClientException("InvalidImageFormat", "Input data is not a valid image.");
-                string orientation = "NotDetected";
-                if (detectOrientation)
-                {
-                    // Turned text is set upright before it is read, as the service reads it.
-                    var osd = (await Tesseract(file, "--psm 0", false)).Split('\n');
-                    orientation = OsdValue(osd, "Orientation in degrees:") switch { 0 => "Up", 90 => "Right", 180 => "Down", 270 => "Left", _ => orientation };
-                    if (OsdValue(osd, "Rotate:") is int turn and > 0) Rotate(file, turn);
-                }
+                if (new FileInfo(file).Length == 0) throw new ClientException("Input data is not a valid image.");
+                // Turned text is set upright before it is read, as the service reads it.
+                var osd = (await Tesseract(file, "--psm 0", false)).Split('\n');
+                string orientation = OsdValue(osd, "Orientation in degrees:") switch { 0 => "Up", 90 => "Right", 180 => "Down", 270 => "Left", _ => "NotDetected" };
+                if (OsdValue(osd, "Rotate:") is int turn and > 0) Rotate(file, turn);
                 var results = Parse(await Tesseract(file, "-l eng tsv", true));
                 results.Orientation = orientation;
                 return results;
@@ -57,7 +51,7 @@ namespace Microsoft.ProjectOxford.Vision
             info.Environment["OMP_THREAD_LIMIT"] = "1";
             Process process;
             try { process = Process.Start(info); }
-            catch (Exception ex) { throw new ClientException("InternalServerError", "OCR engine tesseract cannot be started: " + ex.Message); }
+            catch (Exception ex) { throw new ClientException("OCR engine tesseract cannot be started: " + ex.Message); }
             using (process)
             {
                 var output = process.StandardOutput.ReadToEndAsync();
@@ -65,7 +59,7 @@ namespace Microsoft.ProjectOxford.Vision
                 await process.WaitForExitAsync();
                 if (process.ExitCode == 0 || !required) return await output;
                 string reason = (await error).Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.Length > 0) ?? "exit code " + process.ExitCode;
-                throw new ClientException("InvalidImageFormat", "Input data is not a valid image: " + reason);
+                throw new ClientException("Input data is not a valid image: " + reason);
             }
         }
 

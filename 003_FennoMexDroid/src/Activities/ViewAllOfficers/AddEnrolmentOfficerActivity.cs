@@ -98,7 +98,7 @@ namespace FennoMex.Droid.Activities.ViewAllOfficers
                     IDNumber = txtIDNumber.Text,
                     EmailAddress = txtEmail.Text,
                     Mobile = mobileNumber,
-                    Mode = (int)Enum.GetValues<EnrolmentOfficerMode>()[spOfficerMode.SelectedItemPosition]
+                    Mode = spOfficerMode.SelectedItemPosition
                 };
 
                 AlertDialog.Builder alert = new AlertDialog.Builder(this);

@@ -21,15 +21,14 @@ namespace Android.Host
         DateTime toastsShownUntil = DateTime.MinValue;
         int crashesShown;
 
-        /// <summary>True once the console got `quit`.</summary>
-        public bool HasQuit { get; private set; }
+        bool hasQuit;
 
         /// <summary>Reads commands line by line and writes each answer, until `quit` or the end of the input.</summary>
         public void RunConsole(TextReader input, TextWriter output)
         {
             output.WriteLine("Android device stand-in. " + Help);
             string line;
-            while (!HasQuit && (line = input.ReadLine()) != null)
+            while (!hasQuit && (line = input.ReadLine()) != null)
             {
                 var answer = Execute(line);
                 if (answer.Length > 0) output.WriteLine(answer);
@@ -50,16 +49,16 @@ namespace Android.Host
                 switch (command)
                 {
                     case "help": return Help;
-                    case "quit": HasQuit = true; return "bye";
+                    case "quit": hasQuit = true; return "bye";
                     case "wait":
                         try { WaitIdle(); return "idle"; }
                         catch (TimeoutException e) { return e.Message; }
                     case "camera":
                         if (!File.Exists(rest)) return "camera: no such file " + rest;
-                        QueueCameraImage(rest);
+                        camera.Enqueue(Path.GetFullPath(rest));
                         return "the camera's next photo: " + Path.GetFullPath(rest);
                     case "cancel":
-                        QueueCameraCancel();
+                        camera.Enqueue(null);
                         return "the camera's next photo will be cancelled";
                     case "location":
                         var parts = rest.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);

@@ -24,7 +24,6 @@ namespace Android.Host
         static volatile Device current;
 
         readonly UiLoop loop;
-        readonly Assembly app;
         readonly List<Record> stack = new List<Record>();
         readonly List<Dialog> dialogs = new List<Dialog>();
         readonly List<(DateTime Time, string Text)> toasts = new List<(DateTime, string)>();
@@ -35,9 +34,7 @@ namespace Android.Host
         sealed class Record
         {
             public Activity Activity;
-            public Activity Caller;
-            public int RequestCode = -1;
-            public bool NoHistory, Finishing, Resumed, Stopped, Destroyed;
+            public bool NoHistory, Finishing, Resumed;
             public (int Code, Result Result, Intent Data)? PendingResult;
         }
 
@@ -62,11 +59,10 @@ namespace Android.Host
 
         Device(Assembly app)
         {
-            this.app = app;
             Directory.CreateDirectory(DataRoot); // the app's private data folder (LocalApplicationData) exists on a device
 
             Resources = new AppResources(app, AppContext.BaseDirectory);
-            ApplicationInfo = new ApplicationInfo { Theme = Resources.Theme, PackageName = Resources.PackageName };
+            ApplicationInfo = new ApplicationInfo { Theme = Resources.Theme };
             ContentResolver = new ContentResolver(DataRoot);
             PackageManager = new PackageManager(this);
             Assets = new AssetManager(Path.Combine(AppContext.BaseDirectory, "Assets"));
@@ -75,22 +71,16 @@ namespace Android.Host
             Application = new Application { Host = this };
         }
 
-        /// <summary>Starts a fresh device and launches the given activity on it.</summary>
-        public static Device Start(Type launcherActivity)
-        {
-            Reset();
-            var device = new Device(launcherActivity.Assembly);
-            var intent = new Intent(device.Application, launcherActivity) { Action = "android.intent.action.MAIN" };
-            device.loop.Post(() => device.Launch(null, intent, -1));
-            return device;
-        }
-
         /// <summary>Starts a fresh device with the app's launcher activity ([Activity(MainLauncher = true)]).</summary>
         public static Device Start(Assembly app)
         {
             var launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new InvalidOperationException("The app has no [Activity(MainLauncher = true)].");
-            return Start(launcher);
+            Reset();
+            var device = new Device(app);
+            var intent = new Intent(device.Application, launcher) { Action = "android.intent.action.MAIN" };
+            device.loop.Post(() => device.Launch(intent));
+            return device;
         }
 
         /// <summary>Switches the device off: its UI thread stops and no activity gets further callbacks.</summary>
@@ -112,11 +102,6 @@ namespace Android.Host
             var limit = timeout ?? TimeSpan.FromSeconds(60);
             if (!loop.WaitIdle(limit)) throw new TimeoutException($"The app was still busy after {limit.TotalSeconds:0} s.");
         }
-
-        // ---- camera and location ----
-
-        public void QueueCameraImage(string filePath) => camera.Enqueue(Path.GetFullPath(filePath));
-        public void QueueCameraCancel() => camera.Enqueue(null);
 
         /// <summary>The next photo handed to the camera; null when the user cancels or nothing was handed.</summary>
         public string TakeCameraImage() => camera.TryDequeue(out var path) ? path : null;
@@ -175,53 +160,39 @@ namespace Android.Host
 
         // ---- activities ----
 
-        /// <summary>The activity an intent names, or the camera for ActionImageCapture; null when nothing answers it.</summary>
-        internal (string Name, string Package)? Resolve(Intent intent)
-        {
-            if (intent.Component != null) return (intent.Component.FullName, Resources.PackageName);
-            if (intent.Action == MediaStore.ActionImageCapture) return ("android.host.Camera", "android.host");
-            return null;
-        }
+        /// <summary>Whether something answers the intent: the app's activity it names, or the camera for ActionImageCapture.</summary>
+        internal bool Resolves(Intent intent) => intent.Component != null || intent.Action == MediaStore.ActionImageCapture;
 
+        /// <summary>The app starts activities for a result only from the camera, so only the camera hands one back.</summary>
         internal void StartActivity(Activity from, Intent intent, int requestCode)
         {
-            if (Resolve(intent) == null) throw new ActivityNotFoundException("No Activity found to handle " + intent);
+            if (!Resolves(intent)) throw new ActivityNotFoundException("No Activity found to handle " + intent);
             loop.Post(() =>
             {
                 if (intent.Component == null) TakePhoto(from, intent, requestCode);
-                else Launch(from, intent, requestCode);
+                else Launch(intent);
             });
         }
 
-        void Launch(Activity from, Intent intent, int requestCode)
+        /// <summary>Creates and resumes the activity, or reuses one as the intent's flags say (ClearTop starts afresh).</summary>
+        void Launch(Intent intent)
         {
             var type = intent.Component;
             var previous = Top;
             var existing = stack.LastOrDefault(r => r.Activity.GetType() == type && !r.Finishing);
             var flags = intent.Flags;
-            if ((flags & ActivityFlags.ClearTask) != 0 && (flags & ActivityFlags.NewTask) != 0)
-                foreach (var r in stack.Where(r => !r.Finishing).ToList()) r.Finishing = true;
-            else if (existing != null && (flags & ActivityFlags.ClearTop) != 0)
-            {
-                foreach (var r in stack.Skip(stack.IndexOf(existing) + 1)) r.Finishing = true;
-                if ((flags & ActivityFlags.SingleTop) != 0) { Reuse(existing, intent, previous); return; }
-                existing.Finishing = true;
-            }
+            if (existing != null && (flags & ActivityFlags.ClearTop) != 0)
+                foreach (var r in stack.Skip(stack.IndexOf(existing))) r.Finishing = true;
             else if (existing != null && (flags & ActivityFlags.ReorderToFront) != 0) { Reuse(existing, intent, previous); return; }
             else if (existing != null && existing == previous && (flags & ActivityFlags.SingleTop) != 0) { Reuse(existing, intent, previous); return; }
 
-            if (previous != null) Pause(previous);
+            if (previous != null) previous.Resumed = false;
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Host = this;
             activity.Intent = intent;
-            var record = new Record
-            {
-                Activity = activity, Caller = requestCode >= 0 ? from : null, RequestCode = requestCode,
-                NoHistory = type.GetCustomAttribute<ActivityAttribute>()?.NoHistory == true || (flags & ActivityFlags.NoHistory) != 0,
-            };
+            var record = new Record { Activity = activity, NoHistory = type.GetCustomAttribute<ActivityAttribute>()?.NoHistory == true };
             lock (stack) stack.Add(record);
             activity.PerformCreate(null);
-            activity.PerformStart();
             record.Resumed = true;
             activity.PerformResume();
             ScheduleLayout();
@@ -231,69 +202,34 @@ namespace Android.Host
         /// <summary>Brings an existing activity to the top with a new intent.</summary>
         void Reuse(Record record, Intent intent, Record previous)
         {
-            if (previous != null && previous != record) Pause(previous);
+            if (previous != null && previous != record) previous.Resumed = false;
             record.Activity.Intent = intent;
             lock (stack) { stack.Remove(record); stack.Add(record); }
             BringUp(record);
             SettleBelow(record);
         }
 
-        /// <summary>Stops the activities under the new top, finishing those marked so and NoHistory ones.</summary>
+        /// <summary>Hides the activities under the new top, destroying those marked finishing and NoHistory ones.</summary>
         void SettleBelow(Record top)
         {
             foreach (var r in stack.Where(r => r != top).Reverse().ToList())
             {
-                if (r.NoHistory && !r.Finishing) r.Finishing = true;
-                if (r.Finishing) Destroy(r);
-                else Stop(r);
+                r.Resumed = false;
+                if (r.Finishing || r.NoHistory) Destroy(r);
             }
         }
 
-        void Pause(Record r)
-        {
-            if (!r.Resumed) return;
-            r.Resumed = false;
-            r.Activity.PerformPause();
-        }
-
-        void Stop(Record r)
-        {
-            Pause(r);
-            if (r.Stopped) return;
-            r.Stopped = true;
-            r.Activity.PerformStop();
-        }
-
+        /// <summary>Removes the activity with its dialogs and runs OnDestroy; callers take it from the stack, so this runs once.</summary>
         void Destroy(Record r)
         {
-            r.Finishing = true;
             lock (stack) stack.Remove(r);
-            HandOnResult(r);
-            Stop(r);
-            if (r.Destroyed) return;
-            r.Destroyed = true;
             dialogs.RemoveAll(d => d.Context == r.Activity);
             r.Activity.PerformDestroy();
         }
 
-        /// <summary>A finishing activity started for a result hands its result to the caller, which gets it on resuming.</summary>
-        void HandOnResult(Record r)
-        {
-            if (r.Caller == null || r.RequestCode < 0) return;
-            var caller = RecordOf(r.Caller);
-            if (caller != null) caller.PendingResult = (r.RequestCode, r.Activity.ResultCode, r.Activity.ResultData);
-            r.Caller = null;
-        }
-
-        /// <summary>Shows an activity again: restart if it was stopped, deliver a waiting result, resume.</summary>
+        /// <summary>Shows an activity again: deliver a waiting result, resume.</summary>
         void BringUp(Record r)
         {
-            if (r.Stopped)
-            {
-                r.Stopped = false;
-                r.Activity.PerformRestart();
-                r.Activity.PerformStart();
-            }
             if (r.PendingResult is var (code, result, data))
             {
                 r.PendingResult = null;
@@ -312,12 +248,10 @@ namespace Android.Host
         void FinishNow(Activity activity)
         {
             var r = RecordOf(activity);
-            if (r == null || r.Destroyed) return;
+            if (r == null) return;
             var wasTop = r == Top;
-            r.Finishing = true;
-            if (wasTop) Pause(r);
+            r.Resumed = false;
             lock (stack) stack.Remove(r);
-            HandOnResult(r);
             if (wasTop && Top != null && !Top.Finishing) BringUp(Top);
             Destroy(r);
         }
@@ -337,7 +271,7 @@ namespace Android.Host
         void TakePhoto(Activity from, Intent intent, int requestCode)
         {
             var caller = from == null ? null : RecordOf(from);
-            if (caller != null) Stop(caller);
+            if (caller != null) caller.Resumed = false;
             var photo = TakeCameraImage();
             var result = Result.Canceled;
             Intent data = null;
@@ -370,7 +304,7 @@ namespace Android.Host
             Plugin.Permissions.DevicePermissions.Record(permissions, results);
             var r = RecordOf(activity);
             var wasResumed = r?.Resumed == true;
-            if (wasResumed) Pause(r);
+            if (wasResumed) r.Resumed = false;
             activity.OnRequestPermissionsResult(requestCode, permissions, results);
             if (wasResumed && r == Top) BringUp(r);
         });
@@ -386,15 +320,10 @@ namespace Android.Host
             }
             dialogs.Remove(dialog);
             dialogs.Add(dialog);
-            dialog.IsShowing = true;
             ScheduleLayout();
         });
 
-        internal void DismissDialog(Dialog dialog) => RunOnUiThread(() =>
-        {
-            dialogs.Remove(dialog);
-            dialog.IsShowing = false;
-        });
+        internal void DismissDialog(Dialog dialog) => RunOnUiThread(() => dialogs.Remove(dialog));
 
         internal void ShowToast(string text) { lock (toasts) toasts.Add((DateTime.UtcNow, text)); }
 
@@ -402,7 +331,5 @@ namespace Android.Host
 
         internal static string ResourceName(string category, int id)
             => id == -1 ? null : current?.Resources.Name(category, id) ?? $"0x{id:x8}";
-
-        internal Type FindAppType(string fullName) => app.GetType(fullName);
     }
 }
