@@ -49,18 +49,18 @@ namespace FennoMex.Common
             return "<!DOCTYPE html>" +
 "<html>" +
 "<head> " +
-    "<title>Page Title</title> <meta name=\"viewport\" content=\"width = device - width, initial - scale = 1.0\"></head>" +
+    "<title>Page Title</title> <meta name=\"viewport\" content=\"width=device-width, initial-scale=1.0\"></head>" +
  
   "<body> " +
       "<table style=\"margin-left: -0.25pt; border-collapse: collapse; border: none; height: auto; width: auto;\"> " +
           "<tbody> " +
              "<tr style=\"page-break-inside: avoid; height: 56.35pt;\"> " +
                     "<td style=\"width: auto; border-top: 1pt solid windowtext; border-right: 1pt solid windowtext; border-left: 1pt solid windowtext; border-image: initial; border-bottom: none; padding: 0cm 5.4pt; height: 56.35pt;\"> " +
-                        "<p style=\"text-align: center;\"><span style=\"font-size: 8.0pt; font-family: ''Century Gothic'',sans-serif;\"><img src=\"https://www.northgate-cert.example/ResourcePackages/Garvevio/images/garvevio_logo.svg\" alt=\"\" width=\"195\" height=\"52\" /></span></p> " +
-                        "<p style=\"text-align: center;\"><span style=\"font-size: 8.0pt; font-family: ''Century Gothic'',sans-serif;\">www.northgate-cert.example</span></p> </td> " +
+                        "<p style=\"text-align: center;\"><span style=\"font-size: 8.0pt; font-family: 'Century Gothic',sans-serif;\"><img src=\"https://www.northgate-cert.example/ResourcePackages/Garvevio/images/garvevio_logo.svg\" alt=\"\" width=\"195\" height=\"52\" /></span></p> " +
+                        "<p style=\"text-align: center;\"><span style=\"font-size: 8.0pt; font-family: 'Century Gothic',sans-serif;\">www.northgate-cert.example</span></p> </td> " +
                  "<td style=\"width: auto; border-top: 1pt solid windowtext; border-left: none; border-bottom: none; border-right: 1pt solid windowtext; padding: 0cm 5.4pt; height: 56.35pt;\"> " +
                       "<h3 style=\"margin: 0cm 0cm 0.0001pt; text-align: center;\"><span style=\"color: #000080;\">DIGITAL SIGNATURE / SIGNINGHUB SUBSCRIBER AGREEMENT&nbsp;</span></h3> " +
-                       "<p style=\"margin: 0cm 0cm 0.0001pt; text-align: center;\"><span style=\"font-size: 8.0pt; font-family: ''Century Gothic'',sans-serif; text-transform: none;\">for a natural person applying for, accepting and using a digital certificate issued by Northgate Certification Company (GarveVio) for the purposes of digital signatures</span></p> " +
+                       "<p style=\"margin: 0cm 0cm 0.0001pt; text-align: center;\"><span style=\"font-size: 8.0pt; font-family: 'Century Gothic',sans-serif; text-transform: none;\">for a natural person applying for, accepting and using a digital certificate issued by Northgate Certification Company (GarveVio) for the purposes of digital signatures</span></p> " +
                     "</td> " +
              "</tr> " +
              "<tr style=\"height: 17.35pt;\"> " +
@@ -70,7 +70,7 @@ namespace FennoMex.Common
              "</tr> " +
              "<tr style=\"height: 22.7pt;\"> " +
                 "<td style=\"width: auto; border-top: none; border-left: 1pt solid windowtext; border-bottom: none; border-right: 1pt solid windowtext; padding: 0cm 5.4pt; height: 22.7pt;\" colspan=\"2\"> " +
-                "<p>1.1 By signing this agreement, you agree to familiarise yourself and fully comply with the terms and conditions which you are bound by contained in the <strong>GarveVio AATL Certificate Practice Statement (CPS)</strong> whichever may be applicable to the application, available in the repository on <a href=\"http://www.northgate-cert.example/repository/\" target=\"_blank\" rel=\"noopener\">www.northgate-cert.example/repository/</a> as well as any other requirements set out by GarveVio in the digital signing of documents. You will further familiarise yourself with the relevant laws which&nbsp; govern digital document signing in your country or territory and by agreeing to the terms of this subscriber agreement, you confirm that you are legally entitled to use it in order to sign the document you will be signing digitally.1.1 By signing this agreement, you agree to familiarise yourself and fully comply with the terms and conditions which you are bound by contained in the GarveVio AATL Certificate Practice Statement (CPS) whichever may be applicable to the application, available in the repository on www.northgate-cert.example/repository/ as well as any other requirements set out by GarveVio in the digital signing of documents. You will further familiarise yourself with the relevant laws which&nbsp; govern digital document signing in your country or territory and by agreeing to the terms of this subscriber agreement, you confirm that you are legally entitled to use it in order to sign the document you will be signing digitally.</p> " +
+                "<p>1.1 By signing this agreement, you agree to familiarise yourself and fully comply with the terms and conditions which you are bound by contained in the <strong>GarveVio AATL Certificate Practice Statement (CPS)</strong> whichever may be applicable to the application, available in the repository on <a href=\"http://www.northgate-cert.example/repository/\" target=\"_blank\" rel=\"noopener\">www.northgate-cert.example/repository/</a> as well as any other requirements set out by GarveVio in the digital signing of documents. You will further familiarise yourself with the relevant laws which&nbsp; govern digital document signing in your country or territory and by agreeing to the terms of this subscriber agreement, you confirm that you are legally entitled to use it in order to sign the document you will be signing digitally.</p> " +
 
 "<p>1.2 By completing and submitting this Subscriber Agreement to GarveVio, together with the supporting documentation required, you, the applicant, are applying to be issued with a digital certificate (once issued, you will then be referred to as a subscriber) to enable you to sign data messages.&nbsp; Your resultant electronic signature will be deemed to be your digital signature .</p> " +
 
@@ -151,7 +151,7 @@ namespace FennoMex.Common
             return "<!DOCTYPE html>" +
 "<html>" +
 "<head>" +
-       "<title>Page Title</title><meta name=\"viewport\" content=\"width = device - width, initial - scale = 1.0\"></head>" +
+       "<title>Page Title</title><meta name=\"viewport\" content=\"width=device-width, initial-scale=1.0\"></head>" +
 
    "<body>" +
    "<p style=\"line-height: normal; width: auto;\"><span style=\"font-size: 7.0pt; font-family: 'Century Gothic',sans-serif;\">&nbsp;</span></p>" +

@@ -350,6 +350,8 @@ namespace FennoMex.Droid
                    {"Method", "HandleLogin" },
                    {"Environment", AppConstants.Environment }
                 });
+                dlgProgress?.dismissProgressDialog();
+                btnLogin.Enabled = true;
                 Alerter.ShowDialog(this, "Login Fail", "Unable to log you in. Please try again.");
             }
             finally
@@ -516,6 +518,8 @@ namespace FennoMex.Droid
                    {"Method", "LaunchCameraIntent" },
                    {"Environment", AppConstants.Environment }
                 });
+                btnLogin.Enabled = true;
+                Alerter.ShowDialog(this, "Login Fail", "Unable to log you in. Please try again.");
             }
             finally
             {
@@ -590,6 +594,7 @@ namespace FennoMex.Droid
             {
                 if (resultCode == Result.Canceled)
                 {
+                    ContentResolver.Delete(App.PicUri, null, null);
                     return;
                 }
                 if (resultCode == Result.Ok)
@@ -643,6 +648,7 @@ namespace FennoMex.Droid
                 {
                     dlgProgress.dismissProgressDialog();
                 }
+                ContentResolver.Delete(TakenImageUri, null, null);
                 Alerter.ShowDialog(this, "Info", ValidationMessage);
                 return;
             }

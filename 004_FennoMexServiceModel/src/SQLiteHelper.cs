@@ -68,10 +68,10 @@ namespace FennoMex.ServiceModel
             try
 
             {
-                // The first row returned by the search supplies the Id, so Update overwrites that
+                // The stored row with exactly this ID supplies the Id, so Update overwrites that
                 // row instead of adding a second one. If the search returned null, FirstOrDefault
                 // throws and nothing is written.
-                var record = SearchPolicyApplicationDatabase(policyApplication.IDNumber).FirstOrDefault();
+                var record = SearchPolicyApplicationDatabase(policyApplication.IDNumber).FirstOrDefault(x => x.IDNumber == policyApplication.IDNumber);
                 if (record == null)
                 {
                     db.Insert(policyApplication);
@@ -92,7 +92,7 @@ namespace FennoMex.ServiceModel
         {
             try
             {
-                var record = SearchPolicyApplicationDatabase(idNumber).FirstOrDefault();
+                var record = SearchPolicyApplicationDatabase(idNumber).FirstOrDefault(x => x.IDNumber == idNumber);
                 if (record == null)
                 { return false; }
                 else

@@ -108,6 +108,12 @@ namespace FennoMex.Tests
             await controller.ExecuteLiveDetection(S(Photo(3)));
             Assert.True(FaceRecognitionModel.LiveDetectionSuccess);
             Assert.Equal("officer@example.com |", FaceRecognitionModel.LiveDetectionNames);
+            // A picture with no face is no detection, and leaves none of the earlier call's matches.
+            await controller.ExecuteLiveDetection(S(new byte[] { 1, 2, 3 }));
+            Assert.False(FaceRecognitionModel.FaceDetected || FaceRecognitionModel.LiveDetectionSuccess);
+            Assert.Empty(FaceRecognitionModel.LiveDetectionNames);
+            await controller.ExcecuteFacialRecognition(S(new byte[] { 1, 2, 3 }));
+            Assert.False(FaceRecognitionModel.FaceDetected);
 
             var auth = await controller.ExecuteFacialAuthetication(S(Photo(3)));
             Assert.True(auth.Result.Success && auth.Data.FaceIdenticalMatch);

@@ -78,7 +78,7 @@ namespace FennoMex.Tests
 
             Step2(s, 21, "lerato.mokoena@example.com", "Standard Account");
             Assert.IsType<EnrolmentStep3Activity>(s.Device.CurrentActivity);
-            Assert.Contains("webView WebView shows=\"Standard Account agreement", s.Run("tap btnviewtcs"));
+            Assert.Contains("webView WebView shows=\"Standard Account agreement The applicant confirms", s.Run("tap btnviewtcs"));
             s.Run("check rbAcceptTCs", "tap btnNext");
             screen = s.Run("tap img_applicant_signature", Sign, "tap SUBMIT", "tap img_officer_signature", "sign 120,300 400,120 650,320", "tap SUBMIT");
             Assert.Contains("img_applicant_signature ImageView image=", screen);
@@ -197,6 +197,8 @@ namespace FennoMex.Tests
             Assert.Contains($"txtScanResults TextView text=\"ID Number: {IdNumber}\"", screen);
             AssertDialog(s.Run("tap btnEnrolScreen2Next"), "Please capture a valid copy of Identification.");
             Assert.IsType<EnrolmentStep1Activity>(s.Device.CurrentActivity);
+            // Another document type clears the number, and Next waits for a new one.
+            Assert.Contains("btnEnrolScreen2Next Button text=\"Next\" disabled", s.Run("press OK", "select spIdentity 1"));
         }
 
         [Fact]
@@ -222,7 +224,7 @@ namespace FennoMex.Tests
             await using var s = await StartAsync();
             LogIn(s, Admin, AdminPw, 5);
             ToSupportingDocuments(s, 21, "Mokoena", "Lerato");
-            Shared.Country = null;   // as in a new app process, with no device location
+            s.Run("location -29.3151 27.4869");   // Maseru: its country is not in the app's list, so none is chosen
             var screen = s.Run("tap btnNext", "type txtFirstName", "type txtLastName", "tap btnEnrolScreen3Next");
             foreach (var error in new[] { "txtInputFirstName TextInputLayout error=\"First Name is required\"", "txtInputLastName TextInputLayout error=\"Last Name is required\"",
                 "txtInputEmail TextInputLayout error=\"Invalid Email Address\"", "txtInputMobile TextInputLayout error=\"Invalid Mobile Number\"" })

@@ -11,6 +11,10 @@ namespace FennoMex.Tests
     public class ValidationTests
     {
         [Fact]
+        public void AgreementStatesEachClauseOnce() =>
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(FennoMex.Common.TermsAndConditions.UpdatedAgreement, @"1\.1 By signing"));
+
+        [Fact]
         public void EmailRule()
         {
             Assert.True(V.IsEmail("officer@example.com"));
@@ -131,11 +135,15 @@ namespace FennoMex.Tests
             helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "C3", Value = "c" });
             Assert.Equal(4, helper.GetAllPolicyApplications().Count);
             Assert.Equal("second", Assert.Single(helper.SearchPolicyApplicationDatabase("a12")).Value);
+            // An ID found inside another stored ID is an application of its own.
+            helper.InsertPolicyApplication(new DatabaseObject { IDNumber = "A12", Value = "other" });
+            Assert.Equal(5, helper.GetAllPolicyApplications().Count);
+            Assert.False(helper.DeletePolicyApplication("A1"));
 
             Assert.True(helper.DeletePolicyApplication("XA123"));
             Assert.False(helper.DeletePolicyApplication("XA123"));
             Assert.True(helper.DeleteSelectedPolicyApplciations("'O''Neil', B2"));
-            Assert.Equal("C3", Assert.Single(helper.GetAllPolicyApplications()).IDNumber);
+            Assert.Equal(new[] { "C3", "A12" }, helper.GetAllPolicyApplications().Select(a => a.IDNumber));
             Assert.True(helper.DeleteAllApplications());
             Assert.Empty(helper.GetAllPolicyApplications());
             helper.db.Close();

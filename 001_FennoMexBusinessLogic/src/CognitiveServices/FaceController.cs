@@ -120,9 +120,7 @@ namespace FennoMex.BusinessLogic.CognitiveServices
                     // The second argument can be set to true to see eyes position in the result
                     faces = await pFaceServiceClient.DetectAsync(_image);
 
-                    // An empty array is not caught here, so with no faces the identify step runs
-                    // with no ids and its failure clears FaceIdentified.
-                    if (faces == null)
+                    if (faces == null || faces.Length < 1)
                     {
                         // No face detected on the picture taken.
                         return;
@@ -322,13 +320,17 @@ namespace FennoMex.BusinessLogic.CognitiveServices
 
             try
             {
+                // Cleared first, so a failed call never reports the matches of an earlier one.
+                FaceRecognitionModel.LiveDetectionNames = string.Empty;
+                FaceRecognitionModel.LiveDetectionSuccess = false;
+
                 #region DetectFace
                 try
                 {
                     // The second argument can be set to true to see eyes position in the result
                     faces = await pFaceServiceClient.DetectAsync(_image);
 
-                    if (faces == null)
+                    if (faces == null || faces.Length < 1)
                     {
                         // No face detected on the picture taken.
                         FaceRecognitionModel.FaceDetected = false;

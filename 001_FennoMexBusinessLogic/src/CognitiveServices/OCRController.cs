@@ -33,13 +33,13 @@ namespace FennoMex.BusinessLogic.CognitiveServices
         /// </summary>
         public async Task<OCRResponseModel> GetImageTask(Stream _imageStream)
         {
+            //Make sure the thread is not busy; a call turned away here leaves the running call's flag set.
+            if (_imageStream == null || IsBusy)
+            {
+                return null;
+            }
             try
             {
-                //Make sure the thread is not busy.
-                if (_imageStream == null || IsBusy)
-                {
-                    return null;
-                }
                 IsBusy = true;
 
                 pOcrResults = await pVisionServiceClient.RecognizeTextAsync(_imageStream);
@@ -49,9 +49,7 @@ namespace FennoMex.BusinessLogic.CognitiveServices
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("Language: " + pOcrResults.Language);
                 sb.AppendLine("Orientation: " + pOcrResults.Orientation);
-                // With ||, null Regions passes this check and then throws on the Length read, so
-                // the loop only runs safely when Regions is set.
-                if (pOcrResults.Regions != null || pOcrResults.Regions.Length != 0)
+                if (pOcrResults.Regions != null && pOcrResults.Regions.Length != 0)
                 {
                     foreach (Region item in pOcrResults.Regions)
                     {

@@ -89,17 +89,19 @@ namespace FennoMex.Droid.Adapters
             var image = convertView.FindViewById<ImageView>(Resource.Id.imageViewSteps);
             var text = convertView.FindViewById<TextView>(Resource.Id.textViewSteps);
             var btnDelete = convertView.FindViewById<Button>(Resource.Id.btnDelete);
-
+            // A recycled button already has its handler; the tag holds the position it is bound to now.
+            bool hasDeleteHandler = btnDelete.GetTag(Resource.Id.btnDelete) != null;
+            btnDelete.SetTag(Resource.Id.btnDelete, GetItemId(position));
 
             try
             {
-                // Each bind adds another handler to a recycled button. executed lets only the
-                // first matching handler remove a document per click.
+                // One handler per button; executed lets it remove only one document per click
+                // until the next bind.
+                if (!hasDeleteHandler)
                 btnDelete.Click += delegate (object sender, EventArgs e)
                 {
-                    // The tag holds the position this handler was bound for.
-                    btnDelete.SetTag(Resource.Id.btnDelete, GetItemId(position));
                     int btnPosition = (int)btnDelete.GetTag(Resource.Id.btnDelete);
+                    int boundPosition = btnPosition;
 
                     if (supportingDocs.Count == 0 && previousNum == 0)
                         previousNum = -1;
@@ -110,11 +112,11 @@ namespace FennoMex.Droid.Adapters
 
                     if (previousNum != btnPosition)
                     {
-                        // Only the handler bound to the clicked row's position removes anything.
-                        if (btnPosition == position && executed == false)
+                        // Only the clicked row's bound position removes anything.
+                        if (btnPosition == boundPosition && executed == false)
                         {
                             supportingDocs.Remove(supportingDocs[btnPosition]);
-                            UserEnrolRequest.SecondaryDocuments.Remove(UserEnrolRequest.SecondaryDocuments[position]);
+                            UserEnrolRequest.SecondaryDocuments.Remove(UserEnrolRequest.SecondaryDocuments[boundPosition]);
                             NotifyDataSetChanged();
                             previousNum = btnPosition;
                             this.executed = true;
@@ -125,7 +127,7 @@ namespace FennoMex.Droid.Adapters
                         if (supportingDocs.Count >= btnPosition && executed == false)
                         {
                             supportingDocs.Remove(supportingDocs[btnPosition]);
-                            UserEnrolRequest.SecondaryDocuments.Remove(UserEnrolRequest.SecondaryDocuments[position]);
+                            UserEnrolRequest.SecondaryDocuments.Remove(UserEnrolRequest.SecondaryDocuments[boundPosition]);
                             NotifyDataSetChanged();
                             previousNum = btnPosition;
                             this.executed = true;

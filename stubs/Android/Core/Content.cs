@@ -129,7 +129,7 @@ namespace Android.Content.PM
     public enum ScreenOrientation { Portrait = 1 }
 
     [Flags]
-    public enum ConfigChanges { Orientation = 0x80 }
+    public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
 
     [Flags]
     public enum PackageInfoFlags { MatchDefaultOnly = 0x10000 }

@@ -337,7 +337,10 @@ namespace Android.Webkit
 
         internal string Data { get; private set; }
 
-        public void LoadData(string data, string mimeType, string encoding) => Data = data;
+        /// <summary>Without "base64" the data is a data: URL's text: it ends at a '#' and its %XX escapes are decoded.</summary>
+        public void LoadData(string data, string mimeType, string encoding) => Data = System.Uri.UnescapeDataString(data.Split('#')[0]);
+
+        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => Data = data;
 
         internal override IEnumerable<string> Describe()
         {

@@ -1,5 +1,5 @@
 // Stand-in for the geocoder behind Xamarin.Essentials.Geocoding: a small table of places (a central
-// street in each city). Country names match the app's Assets/CountryList.json.
+// street in each city). Country names match the app's Assets/CountryList.json, except Lesotho's, which it does not list.
 namespace Xamarin.Essentials
 {
     static class Places
@@ -13,6 +13,7 @@ namespace Xamarin.Essentials
             Place(-24.6282, 25.9231, "Botswana", "South-East District", "Gaborone", "Gaborone", "Main Mall", "Khama Crescent", "1"),
             Place(-22.5609, 17.0658, "Namibia", "Khomas", "Windhoek", "Windhoek", "Windhoek Central", "Independence Avenue", "1"),
             Place(-17.8252, 31.0335, "Zimbabwe", "Harare Province", "Harare", "Harare", "Harare CBD", "Samora Machel Avenue", "1"),
+            Place(-29.3151, 27.4869, "Lesotho", "Maseru District", "Maseru", "Maseru", "Maseru Central", "Kingsway", "1"),
             Place(-1.2921, 36.8219, "Kenya", "Nairobi County", "Nairobi", "Nairobi", "Central Business District", "Kenyatta Avenue", "1"),
             Place(53.3498, -6.2603, "Ireland", "County Dublin", "Dublin City", "Dublin", "North City", "O'Connell Street Upper", "1"),
             Place(51.5074, -0.1278, "United Kingdom", "England", "Greater London", "London", "Westminster", "Whitehall", "1"),

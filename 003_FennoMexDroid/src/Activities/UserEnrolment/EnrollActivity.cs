@@ -287,12 +287,15 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                         TakenImageUri = data.Data;
                     }
                 }
+                else
+                {
+                    // A cancelled capture drops the blank MediaStore row and any earlier photo's Uri.
+                    ContentResolver.Delete(App.PicUri, null, null);
+                    TakenImageUri = null;
+                }
 
                 System.GC.Collect();
 
-                // TakenImageUri is only assigned when the camera returns Ok, so after a cancelled
-                // capture it can still hold the Uri from an earlier attempt; this check catches
-                // only the case where no capture has ever succeeded on this instance.
                 if (TakenImageUri == null || TakenImageUri == null)
                 {
                     Alerter.ShowDialog(this, "Info", "Image not captured. Please try again.");
@@ -451,9 +454,9 @@ namespace FennoMex.Droid.Activities.UserEnrolment
 
                     if (responseMatch.Data == null)
                     {
-                        // With no match data, the service's own error text is shown to the officer
-                        // as it stands.
-                        ValidationMessage = responseMatch.Result.Error;
+                        // With no match data, the service's own error text is shown to the officer;
+                        // without one, the general message, so the flow still stops.
+                        ValidationMessage = string.IsNullOrEmpty(responseMatch.Result.Error) ? "Unable to verify your face." : responseMatch.Result.Error;
                         return;
                     }
 

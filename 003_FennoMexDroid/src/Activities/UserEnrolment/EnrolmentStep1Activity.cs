@@ -333,6 +333,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
 
                 //Reset the value for a new ID Being scanned or Typed
                 Shared.UserEnrolRequest.IdentityNumber = string.Empty;
+                btnEnrolScreen2Next.Enabled = false;
 
                 txvScan.Text = string.Format("Capture " + spinner.GetItemAtPosition(e.Position) + " Barcode:");
                 // The placeholder item clears the prompt that was built on the line above.
@@ -936,10 +937,10 @@ namespace FennoMex.Droid.Activities.UserEnrolment
         {
              try
             {   // When the user cancels the photo
-                // A cancelled capture leaves the empty MediaStore row from LaunchCameraIntent in
-                // place. Nothing is decoded or deleted on this path.
+                // A cancelled capture only removes the empty MediaStore row from LaunchCameraIntent.
                 if (resultCode == Android.App.Result.Canceled)
                 {
+                    ContentResolver.Delete(App.PicUri, null, null);
                     return;
                 }
 
@@ -956,6 +957,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                     }
                     else if (data.Data == null)
                     {
+                        await Detect();
                         SaveImage(App.PicUri);
                     }
                     else
@@ -1088,7 +1090,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
             {
                 // The progress dialog is dismissed here whether detection succeeded, returned
                 // early or threw.
-                dlgProgress.dismissProgressDialog();
+                dlgProgress?.dismissProgressDialog();
                 client = null;
                 Analytics.TrackEvent(AppConstants.Environment + " - " + "EnrolmentStep1Activity.cs", new Dictionary<string, string> { { "Method", "Detect" } });
             }

@@ -268,12 +268,11 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 spinnerDialog = new SpinnerDialog(this, items, "Search Country");
                 spinnerDialog.BindOnSpinerListener(this);
 
-                if (!string.IsNullOrEmpty(Shared.Country))
+                // The stored country name must match a Name in CountryList.json exactly; any
+                // other name leaves the picker on its prompt.
+                if (!string.IsNullOrEmpty(Shared.Country) && countries.Any(x => x.Name == Shared.Country))
                 {
                     btnShowSpinnerDialog.Text = Shared.Country;
-                    // The stored country name must match a Name in CountryList.json exactly. If it
-                    // does not, FirstOrDefault returns null and the exception is caught and
-                    // logged, leaving the dial code empty.
                     txtCountryCode.Text = countries.FirstOrDefault(x => x.Name == Shared.Country).Dial_Code;
 
                 }
@@ -438,12 +437,13 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
                 base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
-                // Only the first result is read. The request here asks for location alone.
-                if (grantResults[0] == global::Android.Content.PM.Permission.Granted)
+                // Only the first result is read. The request here asks for location alone; an
+                // interrupted request has none.
+                if (grantResults.Length > 0 && grantResults[0] == global::Android.Content.PM.Permission.Granted)
                 {
                     await GetLocation();
 
-                    if (!string.IsNullOrEmpty(Shared.Country)) { 
+                    if (!string.IsNullOrEmpty(Shared.Country) && countries.Any(x => x.Name == Shared.Country)) { 
                         btnShowSpinnerDialog.Text = Shared.Country;
                         txtCountryCode.Text = countries.FirstOrDefault(x => x.Name == Shared.Country).Dial_Code;
                     }
@@ -497,7 +497,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 {
                     await GetLocation();
 
-                    if (!string.IsNullOrEmpty(Shared.Country))
+                    if (!string.IsNullOrEmpty(Shared.Country) && countries.Any(x => x.Name == Shared.Country))
                     { 
                         btnShowSpinnerDialog.Text = Shared.Country;
                         txtCountryCode.Text = countries.FirstOrDefault(x => x.Name == Shared.Country).Dial_Code;
@@ -573,9 +573,8 @@ namespace FennoMex.Droid.Activities.UserEnrolment
         {
             try
             {
-                // clients is still null if the client reply has not arrived. The lookup then
-                // throws, the exception is logged, and nothing is selected.
-                if (clients.Contains(item))
+                // clients is still null if the client reply has not arrived; no client matches then.
+                if (clients != null && clients.Contains(item))
                 {
                     var client = item ?? "-- Please Select Client --";
                     ClientName = client;
@@ -1014,10 +1013,10 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                         SaveImage(data.Data);
                     }
                 }
+                else
+                    TakenImageUri = null; // a cancelled capture must not reuse an earlier photo's Uri
                 System.GC.Collect();
 
-                // TakenImageUri is a property kept from earlier, so a cancelled capture after an
-                // earlier one reuses the previous Uri. ProcessUserImage deletes that Uri, however.
                 if (TakenImageUri == null || TakenImageUri == null)
                 {
                     Alerter.ShowDialog(this, "Info", "Theres a problem with the picture taken. Please try again.");

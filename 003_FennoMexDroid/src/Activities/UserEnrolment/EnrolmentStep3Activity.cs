@@ -106,11 +106,11 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 // throws and is only logged, leaving the button in place.
                 if (!string.IsNullOrEmpty(Shared.ProductResponse.Products.FirstOrDefault(x => x.ClientProductId == Shared.UserEnrolRequest.ClientProductId)?.Agreement))
                 {
-                    webView.LoadData(Shared.ProductResponse.Products.FirstOrDefault(x => x.ClientProductId == Shared.UserEnrolRequest.ClientProductId)?.Agreement, "text/html", "UTF-8");
+                    webView.LoadDataWithBaseURL(null, Shared.ProductResponse.Products.FirstOrDefault(x => x.ClientProductId == Shared.UserEnrolRequest.ClientProductId)?.Agreement, "text/html", "UTF-8", null);
                 }
                 else
                 {
-                    webView.LoadData(TermsAndConditions.UpdatedAgreement, "text/html", "UTF-8");
+                    webView.LoadDataWithBaseURL(null, TermsAndConditions.UpdatedAgreement, "text/html", "UTF-8", null);
                 }
                 // Swapping the banner and view button for the acceptance controls happens only
                 // after a load call succeeded, so Next can never appear without an agreement load.

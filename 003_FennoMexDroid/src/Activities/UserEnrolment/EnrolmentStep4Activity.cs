@@ -23,7 +23,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
     /// With orientation handled here, rotating the device does not recreate the activity. That
     /// keeps SignedDate and the attached click handlers intact.
     /// </summary>
-    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation)]
+    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
     public class EnrolmentStep4Activity : Android.App.Activity
     {
         ImageView imgSubBanner { get; set; }
@@ -374,11 +374,10 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                     }
 
                     // Data being null means the service answered with an error. Its own error text
-                    // becomes the message shown here, so a null or empty Error would be read by
-                    // the caller as a pass.
+                    // becomes the message shown here, or the general one when it has none.
                     if (response.Data == null)
                     {
-                        this.ValidationMessage = response.Result.Error;
+                        this.ValidationMessage = string.IsNullOrEmpty(response.Result.Error) ? "Unable to verify your face." : response.Result.Error;
                         return;
                     }
 

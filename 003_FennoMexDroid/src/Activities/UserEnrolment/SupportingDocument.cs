@@ -366,9 +366,12 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 try
                 {
                     // Returning here still runs the outer finally, which deletes whatever
-                    // TakenImageUri holds.
+                    // TakenImageUri holds: on a cancel, the blank placeholder.
                     if (resultCode.Equals(Result.Canceled))
+                    {
+                        TakenImageUri = App.PicUri;
                         return;
+                    }
 
                     if (resultCode.Equals(Result.Ok))
                     {
@@ -527,6 +530,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                 { "Environment", AppConstants.Environment} };
 
                 Crashes.TrackError(ex, props);
+                Alerter.ShowDialog(this, "Info", "Theres a problem with the picture taken. Please try again.");
             }
             finally
             {

@@ -221,7 +221,7 @@ namespace FennoMex.Droid.Activities.ViewAllOfficers
                         LastName = txtLastNameUpdate.Text,
                         IDNumber = txtIDNumberUpdate.Text,
                         EmailAddress = Shared.EOEmail,
-                        Mobile = String.IsNullOrEmpty(Shared.PersonResponse.Person.MobileNumber) ? "0000000000" : Shared.PersonResponse.Person.MobileNumber,
+                        Mobile = String.IsNullOrEmpty(Shared.PersonResponse.Person?.MobileNumber) ? "0000000000" : Shared.PersonResponse.Person.MobileNumber,
                         Mode = Shared.CurrentUser.Officer.Mode
                     };
 
@@ -320,14 +320,15 @@ namespace FennoMex.Droid.Activities.ViewAllOfficers
                     personController.ReturnPerson(this, resultRootObject.PersonId.ToString());
 
                     // The success alert is shown straight away without waiting for the reload.
-                    // Pressing OK closes the screen, and the reload's callback may still arrive
-                    // after that.
+                    // Pressing OK closes the progress dialog and the screen; the reload's callback
+                    // may still arrive after that.
                     AlertDialog.Builder alert = new AlertDialog.Builder(this);
                     alert.SetTitle("Info");
                     alert.SetMessage("Officer Successfully Updated.");
 
                     alert.SetPositiveButton("OK", (senderAlert, args) =>
                     {
+                        dlgProgress.dismissProgressDialog();
                         Finish();
                     });
 

@@ -267,7 +267,8 @@ namespace Android.Host
             loop.Post(() => { foreach (var below in affinity) FinishNow(below.Activity); });
         }
 
-        /// <summary>The camera covers the caller, takes the next photo handed to it and returns Ok, or Canceled without one.</summary>
+        /// <summary>The camera covers the caller, takes the next photo handed to it and returns Ok with a result intent (as
+        /// many camera apps do, with no Data when it wrote to ExtraOutput), or Canceled without one.</summary>
         void TakePhoto(Activity from, Intent intent, int requestCode)
         {
             var caller = from == null ? null : RecordOf(from);
@@ -278,11 +279,9 @@ namespace Android.Host
             if (photo != null && File.Exists(photo))
             {
                 var output = intent.GetParcelableExtra(MediaStore.ExtraOutput) as Android.Net.Uri;
+                data = new Intent();
                 if (output == null)
-                {
-                    output = ContentResolver.Insert(MediaStore.Images.Media.ExternalContentUri, new ContentValues());
-                    data = new Intent { Data = output };
-                }
+                    data.Data = output = ContentResolver.Insert(MediaStore.Images.Media.ExternalContentUri, new ContentValues());
                 using (var source = File.OpenRead(photo))
                 using (var target = ContentResolver.OpenOutputStream(output))
                     source.CopyTo(target);
