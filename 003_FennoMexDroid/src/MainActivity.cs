@@ -801,7 +801,7 @@ namespace FennoMex.Droid
                     faceDetectionDataResult = faceDetectionResultModel;
                     if (faceDetectionDataResult.Data == null)
                     {
-                        ValidationMessage = faceDetectionDataResult.Result.Error;
+                        ValidationMessage = string.IsNullOrEmpty(faceDetectionDataResult.Result.Error) ? "Unable to verify your face." : faceDetectionDataResult.Result.Error;
                         return;
                     }
 
@@ -865,7 +865,7 @@ namespace FennoMex.Droid
                     }
                     if(faceMatchResultModel.Data == null)
                     {
-                        ValidationMessage = faceMatchResultModel.Result.Error;
+                        ValidationMessage = string.IsNullOrEmpty(faceMatchResultModel.Result.Error) ? "Unable to verify your face." : faceMatchResultModel.Result.Error;
                         return;
                     }
                     if(!faceMatchResultModel.Data.FaceIdenticalMatch)

@@ -1014,7 +1014,11 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                     }
                 }
                 else
-                    TakenImageUri = null; // a cancelled capture must not reuse an earlier photo's Uri
+                {
+                    // A cancelled capture drops the blank MediaStore row and any earlier photo's Uri.
+                    ContentResolver.Delete(App.PicUri, null, null);
+                    TakenImageUri = null;
+                }
                 System.GC.Collect();
 
                 if (TakenImageUri == null || TakenImageUri == null)
@@ -1157,7 +1161,7 @@ namespace FennoMex.Droid.Activities.UserEnrolment
                     }
                     else if (faceResponse.Data == null)
                     {
-                        ValidationMessage = faceResponse.Result.Error;
+                        ValidationMessage = string.IsNullOrEmpty(faceResponse.Result.Error) ? "Unable to successfully detect a face. Please try again." : faceResponse.Result.Error;
                     }
                     else if (faceResponse.Data.Glasses.Replace("NoGlasses", "") != string.Empty)
                     {
