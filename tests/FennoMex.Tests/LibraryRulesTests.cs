@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using FennoMex.Common;
 using FennoMex.BusinessLogic;
 using FennoMex.ServiceModel;
 using FennoMex.ServiceModel.Model;
@@ -12,7 +14,7 @@ namespace FennoMex.Tests
     {
         [Fact]
         public void AgreementStatesEachClauseOnce() =>
-            Assert.Single(System.Text.RegularExpressions.Regex.Matches(FennoMex.Common.TermsAndConditions.UpdatedAgreement, @"1\.1 By signing"));
+            Assert.Single(Regex.Matches(TermsAndConditions.UpdatedAgreement, @"1\.1 By signing"));
 
         [Fact]
         public void EmailRule()

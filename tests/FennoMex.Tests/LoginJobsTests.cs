@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -77,7 +78,7 @@ namespace FennoMex.Tests
             var screen = s.Login(Admin, AdminPw, TestImages.Face(s.Home, 9));
             Dialog(screen, "Info", "Face does not match the face registered to this account.");
             // The refused photo does not stay in the device's media store.
-            Assert.Empty(System.IO.Directory.GetFiles(System.IO.Path.Combine(s.Home, ".local", "share", "AndroidDevice", "media"), "*", System.IO.SearchOption.AllDirectories));
+            Assert.Empty(Directory.GetFiles(Path.Combine(s.Home, ".local", "share", "AndroidDevice", "media"), "*", SearchOption.AllDirectories));
             Assert.IsType<MainActivity>(s.Device.CurrentActivity);
             Assert.Same(stored, OfficerOf(s, Admin).OfficerImage);
             Assert.Equal(2, s.Server.Store.Documents.Count(d => d.DocumentType == 1));
